@@ -1,0 +1,634 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Drawing;
+using System.Windows.Media.Media3D;
+using System.Linq.Expressions;
+using System.Security.Cryptography;
+using System.Runtime.ConstrainedExecution;
+using System.Drawing.Imaging;
+
+namespace tons
+{
+    public class clsImageData
+    {
+        public clsResolutionset ResolutionInfo = new clsResolutionset();
+        public Boolean bIsColorData
+        {
+            get
+            {
+                // This relies on enum order: every mode declared after CM_BlackWhite counts as
+                // colour.
+                return ResolutionInfo.myColorMode > enumColorMode.CM_BlackWhite;
+            }
+        }
+
+        public uint[,] PixelData;
+        public Boolean Modified = false;
+        public clsImageData(clsResolutionset  res)
+        {
+            SetResolution(res);
+        }
+
+        /// <summary>
+        /// Set all pixels to 0.
+        /// </summary>
+        public void Clear()
+        {
+            for (int x = 0; x < ResolutionInfo.Width; x++)
+            {
+                for (int y = 0; y < ResolutionInfo.Height; y++)
+                {
+                    PixelData[x, y] = 0;
+                }
+            }
+            Modified = false; // Clearing an empty image is not a modification.
+        }
+
+        public void SetResolution(clsResolutionset res)
+        {
+            ResolutionInfo = res;
+            // Replacing the array drops all earlier pixels, and Clear then also resets Modified.
+            PixelData = new uint[ResolutionInfo.Width, ResolutionInfo.Height];
+            Clear();
+        }
+
+        System.Drawing.Color ConvertColor(uint colorVal)
+        {
+            System.Drawing.Color cl=new Color();
+            cl = System.Drawing.Color.Black;
+
+            // Modes outside the four cases return black. Monochrome and 8-bit values share the
+            // same byte-to-colour mapping.
+            switch (ResolutionInfo.myColorMode)
+            {
+                case enumColorMode.CM_BlackWhite:
+                    cl= exTools.ConvertByteToColor((byte)colorVal);
+                    break;
+                case enumColorMode.CM_8Bit:
+                    cl = exTools.ConvertByteToColor((byte)colorVal);
+                    break;
+
+                case enumColorMode.CM_16Bit:
+                    cl = exTools.ConvertUint16ToColor((ushort)colorVal);
+                    break;
+
+                case enumColorMode.CM_24Bit:
+                    cl = exTools.ConvertUint24ToColor((uint)colorVal);
+                    break;
+
+
+            }
+
+            return cl;
+
+        }
+
+        uint ConvertColor(System.Drawing.Color colorVal, uint defaulWhite =255)
+        {
+            uint result=0;
+            // Modes outside the four cases return 0.
+            switch (ResolutionInfo.myColorMode)
+            {
+                case enumColorMode.CM_BlackWhite:
+                    // In monochrome mode defaulWhite is stored for any colour that does not
+                    // compare equal to Color.Black. StampImage passes its draw colour here.
+                    result = (colorVal == System.Drawing.Color.Black ? (uint)0 : defaulWhite);
+                    break;
+
+                case enumColorMode.CM_8Bit:
+                    // 8-bit layout is RRRGGBBB: red and blue keep their top 3 bits and green its
+                    // top 2. White (255,255,255) gives 7<<5 + 3<<3 + 7 = 255.
+                    int R = colorVal.R / 32 << 5;
+                    int G = colorVal.G / 64 << 3;
+                    int B = colorVal.B / 32;
+                    result = Convert.ToUInt32(R + G + B);
+                    break;
+
+                case enumColorMode.CM_16Bit:
+                    // RGB565 layout. White gives 31<<11 + 63<<5 + 31 = 65535.
+                    int R16 = colorVal.R / 8 << 11;
+                    int G16 = colorVal.G / 4 << 5;
+                    int B16 = colorVal.B / 8;
+                    result = Convert.ToUInt32(R16 + G16 + B16);
+                    break;
+
+                case enumColorMode.CM_24Bit:
+                    int R24 = colorVal.R << 16;
+                    int G24 = colorVal.G << 8;
+                    int B24 = colorVal.B ;
+                    result = Convert.ToUInt32(R24 + G24 + B24);
+                    break;
+
+
+            }
+
+            return result;
+
+        }
+
+        /// <summary>
+        /// Swaps the 3-bit red field (bits 5-7) and the 3-bit blue field (bits 0-2) of an 8-bit
+        /// RRRGGBBB value and keeps the 2 green bits. For example 0xE0 (red only) becomes 0x07.
+        /// </summary>
+        public static byte SwitchRB(byte  bgr)
+        {
+            byte tmp = (byte)(bgr & 0xE0);
+            tmp = (byte)(tmp >> 5);
+
+            byte b = (byte)(bgr & 0x7);
+            b = (byte)(b << 5);
+
+            bgr &= 0x18;
+            bgr |= tmp;
+
+            bgr |= b;
+            return bgr;
+        }
+
+        /// <summary>
+        /// convert 24bit color to desintation color
+        /// </summary>
+        /// <param name="bInLittleEndian"> true->little ednian, false->BigEndian</param>
+        /// <param name="bSetIntoBMP">if set it, the array will follow bmp' rule</param>
+        /// <param name="vDraw"></param>
+        /// <param name="vNone"></param>
+        /// <returns></returns>
+        public byte[] GetByteArray(Boolean bInLittleEndian, Boolean bSetIntoBMP = false, byte vDraw = 0xff, byte vNone = 0x00)
+        {
+            // Convert to a byte array in a TFT image format.
+            Boolean bX3;
+            int index=0;
+            int ps, ln, lineLen;
+            byte[] result = null;
+            byte[] tmp=null;
+            int OffsetfortFT = 0;
+            Bitmap bmp = null;
+
+            UInt16 colorData;
+
+            // In BMP mode a blank bitmap in the panel format is encoded first. The header and
+            // palette come from System.Drawing, and the pixels are then written over its data
+            // area.
+            if (bSetIntoBMP)
+            {
+                switch (ResolutionInfo.myColorMode)
+                {
+                    case enumColorMode.CM_8Bit:
+                        bmp= new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+                        break;
+                    case enumColorMode.CM_16Bit:
+                        bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+                        break;
+                    case enumColorMode.CM_24Bit:
+                        bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                        break;
+                    default: break;
+                }
+                // Entry i of this palette is the colour of 8-bit value i, so stored bytes go into
+                // the file unchanged as palette indices.
+                bmp.Palette = CreatePalette();
+
+                result = exTools.GetByteArrayFromImage(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+                // Offset 0x0A of a BMP file header holds the start of the pixel data. Every write
+                // below adds this offset.
+                OffsetfortFT = (int)exTools.fGetLEValueFromBytes(result, 0x0A, 4);
+            }
+            else
+            {
+                OffsetfortFT = 0;
+                switch (ResolutionInfo.myColorMode)
+                {
+                    case enumColorMode.CM_BlackWhite:
+                        // Raw buffers use one byte per pixel for monochrome and 8-bit, two for
+                        // 16-bit and three for 24-bit, with no row padding.
+                        result = new byte[ResolutionInfo.Width * ResolutionInfo.Height];
+                        break;
+                    case enumColorMode.CM_8Bit:
+                        result = new byte[ResolutionInfo.Width * ResolutionInfo.Height];
+                        break;
+                    case enumColorMode.CM_16Bit:
+                        result = new byte[ResolutionInfo.Width * ResolutionInfo.Height * 2];
+                        break;
+                    case enumColorMode.CM_24Bit:
+                        result = new byte[ResolutionInfo.Width * ResolutionInfo.Height * 3];
+                        break;
+                    default: break;
+                }
+            }
+            if (bSetIntoBMP)
+            {
+                // BMP rows are rounded up to a multiple of 8 pixels. Width 100 gives lineLen 104,
+                // so pixel (x, y) is at index y*104 + x.
+                if ((ResolutionInfo.Width % 8) != 0)
+                {
+                    lineLen = (ResolutionInfo.Width / 8 + 1) * 8;
+                }
+                else
+                {
+                    lineLen = ResolutionInfo.Width;
+                }
+            }
+            else
+            {
+                lineLen = ResolutionInfo.Width;
+            }
+
+            tmp= new byte[3];
+            for (ps = 0; ps < ResolutionInfo.Height; ps++)
+            {
+                for (ln = 0; ln < ResolutionInfo.Width; ln++)
+                {
+                    // index counts pixels. The 16-bit and 24-bit branches multiply it by 2 and 3
+                    // to get the byte position.
+                    index = ps * lineLen + ln;
+                    if (bIsColorData)
+                    {
+                        if (ResolutionInfo.myColorMode == enumColorMode.CM_8Bit)
+                        {
+                            result[index + OffsetfortFT]= (byte)this.PixelData[ln, ps];
+                        }
+                        else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
+                        {
+                            colorData = exTools.ConvertColor24ToColor16(this.PixelData[ln, ps]);
+                            tmp[0] = (byte)(colorData & 0xFF);
+                            tmp[1] = (byte)((colorData>>8) & 0xFF);
+                           // Little-endian puts the low byte first.
+                           result[2*index+ OffsetfortFT] = (bInLittleEndian ?tmp[0]: tmp[1]);
+                            result[2 * index + OffsetfortFT+1] = (bInLittleEndian ? tmp[1] : tmp[0]);
+                        }
+                        else if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
+                        {
+                            tmp[0] = (byte)(this.PixelData[ln, ps] & 0xFF);
+                            tmp[1] = (byte)((this.PixelData[ln, ps] >> 8) & 0xFF);
+                            tmp[2] = (byte)((this.PixelData[ln, ps] >> 16) & 0xFF);
+                            // Little-endian yields blue, green, red, the byte order BMP uses for
+                            // 24-bit data. Big-endian yields red, green, blue.
+                            result[3 * index + OffsetfortFT] = (bInLittleEndian ? tmp[0] : tmp[2]);
+                            result[3 * index + OffsetfortFT+1] = tmp[1];
+                            result[3 * index + OffsetfortFT+2] = ( bInLittleEndian ? tmp[2] : tmp[0]);
+
+                        }
+                    }
+                    else
+                    {
+                        // Monochrome output is one byte per pixel: any non-zero pixel becomes
+                        // vDraw and zero becomes vNone.
+                        bX3 = (this.PixelData[ln, ps] > 0);
+                        result[OffsetfortFT + index] = (bX3 ? vDraw : vNone);
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Copies nBytes bytes of src, as split by the ExtTools helpers, to target at tOffset. Any
+        /// nBytes other than 1 to 4 writes nothing.
+        /// </summary>
+        public void XCopy(byte[] target, uint tOffset, uint src, byte nBytes)
+        {
+            byte[] dwords;
+            if (nBytes == 4)
+            {
+                dwords = ExtTools.Get4bytes(src);
+                target[tOffset] = dwords[0];
+                target[tOffset + 1] = dwords[1];
+                target[tOffset + 2] = dwords[2];
+                target[tOffset + 3] = dwords[3];
+                return;
+            }
+
+            if (nBytes == 3)
+            {
+                dwords = ExtTools.Get3bytes(src);
+                target[tOffset] = dwords[0];
+                target[tOffset + 1] = dwords[1];
+                target[tOffset + 2] = dwords[2];
+                return;
+            }
+
+            if (nBytes == 2)
+            {
+                dwords = ExtTools.Get2Bytes((ushort)src);
+                target[tOffset] = dwords[0];
+                target[tOffset + 1] = dwords[1];
+                return;
+            }
+
+            if (nBytes == 1)
+            {
+                target[tOffset] = (byte)src;
+                return;
+            }
+
+        }
+
+        /// <summary>
+        /// sOffset moves only the target position, by four bytes per element: tOffset 10 with
+        /// sOffset 2 starts writing at 18. Source elements are always read from index 0, and len
+        /// elements give len*4 bytes.
+        /// </summary>
+        public void XCopy(byte[] target, uint tOffset, uint[] src, uint sOffset, uint len)
+        {
+            uint tt = sOffset * 4;
+            byte[] dwords;
+            for (int i = 0; i < len; i++)
+            {
+                dwords = ExtTools.Get4bytes(src[(int)i]);
+                target[tOffset + tt + i * 4] = dwords[0];
+                target[tOffset + tt + i * 4 + 1] = dwords[1];
+                target[tOffset + tt + i * 4 + 2] = dwords[2];
+                target[tOffset + tt + i * 4 + 3] = dwords[3];
+
+            }
+        }
+
+        public Boolean SaveImage(string path)
+        {
+            // Save an image as BMP file.
+            Bitmap images;
+            // Rotate180FlipX amounts to a vertical flip. BMP pixel data is stored bottom row
+            // first, while GetByteArray writes the top row first, so the flip restores on-screen
+            // row order.
+            images = (Bitmap)exTools.GetImageFromBytes(this.GetByteArray(true, true, 255, 0), true, System.Drawing.RotateFlipType.Rotate180FlipX);
+            // If the save throws, the method returns false and Modified keeps its value.
+            try
+            {
+                
+                images.Save(path, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            images.Dispose();
+            // Only a successful save clears Modified.
+            Modified = false;
+            return true;
+        }
+
+        public static ColorPalette CreatePalette()
+        {
+            // ColorPalette has no public constructor, so a throwaway 8bpp bitmap supplies one with
+            // 256 entries to overwrite.
+            var bmp = new Bitmap(64, 64, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            ColorPalette palette = bmp.Palette;
+            for (int i = 0; i < 256; i++)
+            {
+                palette.Entries[i] = exTools.ConvertByteToColor((byte)i);
+            }
+            return palette;
+        }
+
+        public static System.Drawing.Imaging.PixelFormat GetImgFormatFromColorMode(enumColorMode clr)
+        {
+            // Modes outside the four give PixelFormat value 0.
+            if (clr == enumColorMode.CM_BlackWhite) return System.Drawing.Imaging.PixelFormat.Format1bppIndexed;
+            else if (clr == enumColorMode.CM_8Bit) return System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
+            else if (clr == enumColorMode.CM_16Bit) return System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
+            else if (clr == enumColorMode.CM_24Bit) return System.Drawing.Imaging.PixelFormat.Format24bppRgb;
+            else return 0;
+        }
+
+        public void SetDataToMatrix(byte[] data, Boolean bIsBmpData = true)
+        {
+            int x, y;
+            UInt32 u;
+            int i, j;
+            Boolean bWhiteByte;
+            int offeset, length;
+
+            // BMP input starts its pixels at the header offset stored at 0x0A. Raw input starts at
+            // byte 0.
+            if (bIsBmpData)
+            {
+                offeset = (int)exTools.fGetLEValueFromBytes(data, 0x0A, 4);
+            }
+            else
+            {
+                offeset = 0;
+            }
+
+            // Rows are taken as padded to a multiple of 8 pixels, the same rounding GetByteArray
+            // applies in BMP mode.
+            if ((ResolutionInfo.Width % 8) != 0)
+            {
+                length = (ResolutionInfo.Width / 8 + 1)*8;
+            }
+            else
+            {
+                length = ResolutionInfo.Width;
+            }
+            
+            for (y =0; y < ResolutionInfo.Height; y++)
+            {
+                for (x = 0; x < ResolutionInfo.Width; x++)
+                {
+                    i = (y * length + x);
+                    // Pixels whose byte index falls past the end of data keep their previous
+                    // value.
+                    if (offeset + i < data.Length)
+                    {
+                        if (bIsColorData)
+                        {
+                            if (ResolutionInfo.myColorMode == enumColorMode.CM_8Bit)
+                            {
+                                PixelData[x, y] = (uint)(data[offeset + i]);
+                            }
+                            else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
+                            {
+                                // The two bytes are read low byte first, matching GetByteArray
+                                // with bInLittleEndian set.
+                                u = data[offeset + i * 2 + 1];
+                                u <<= 8;
+                                u |= data[offeset + i * 2];
+                                // In 16-bit mode the matrix keeps each colour as the 32-bit ARGB
+                                // value from ToArgb, not as a 565 word, so the top byte holds
+                                // alpha 0xFF. ToBitmap and GetByteArray read it back as a 24-bit
+                                // colour.
+                                j =exTools.ConvertUint16ToColor((UInt16)u).ToArgb();
+                                PixelData[x, y] = (UInt32)j;
+                            }
+                            else if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
+                            {
+                                // The bytes arrive blue, green, red, the BMP order, and are
+                                // assembled into 0xRRGGBB.
+                                u = data[offeset + i * 3 + 2];
+                                u <<= 8;
+                                u |= data[offeset + i * 3 + 1];
+                                u <<= 8;
+                                u |= data[offeset + i * 3  ];
+                                PixelData[x, y] = u;
+                            }
+
+
+                        }
+                        else
+                        {
+                            // A zero byte becomes 255 and any other byte becomes 0.
+                            bWhiteByte = (data[offeset + i] == 0);
+                            PixelData[x, y] = (byte)(bWhiteByte ? 255 : 0);
+                        }
+                    }
+                }
+            }
+        }
+
+        public bool LoadImage(string path)
+        {
+            System.Drawing.Size s=new System.Drawing.Size();
+            // A missing or unreadable file returns false and leaves the pixels unchanged.
+            if (!File.Exists(path))
+            {
+                return false;
+            }
+            Bitmap bmp;
+            Bitmap bmp1, bmp2;
+            Image img;
+            byte[] item, dtt;
+            int ibmp1StartOffset, iBmp2StartOffset;
+
+
+            try
+            {
+                img = Image.FromFile(path);
+            }
+            catch (Exception )
+            {
+                return false;
+            }
+            // This blank bitmap in the panel format is only encoded, to supply a BMP byte buffer
+            // of the right size for the monochrome path.
+            bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, ResolutionInfo.myPixelFormat);
+            // Pictures of another size are stretched to the panel size; the aspect ratio is not
+            // kept.
+            if (img.Width != ResolutionInfo.Width || img.Height != ResolutionInfo.Height)
+            {
+                s.Width = ResolutionInfo.Width;
+                s.Height = ResolutionInfo.Height;
+                bmp1 = new Bitmap( img, s);
+            }
+            else
+            {
+                bmp1 = (Bitmap)img;
+            }
+
+            // This is the same vertical flip as in SaveImage, so the rows of the BMP bytes parsed
+            // below line up with panel rows.
+            bmp2 = exTools.RotateImage( bmp1, RotateFlipType.Rotate180FlipX);
+
+            Bitmap bm3 = exTools.ConvertBitmapFormat(bmp2, ResolutionInfo.myPixelFormat);
+
+            if (bIsColorData)
+            {
+                if (bmp2.PixelFormat != ResolutionInfo.myPixelFormat)
+                {
+                    bmp1 = exTools.ConvertBitmapFormat(bm3, ResolutionInfo.myPixelFormat);
+                }
+                else
+                {
+                    bmp1 = bmp2;
+                }
+                item = exTools.GetByteArrayFromImage(bmp1, System.Drawing.Imaging.ImageFormat.Bmp);
+                SetDataToMatrix(item);
+            }
+            else
+            {
+                // Monochrome pictures go through 1bpp. ExpandBit2Byte then writes into the pixel
+                // area of dtt for Width*Height pixels, using 255 and 0 as the values, and
+                // SetDataToMatrix reads dtt.
+                bmp1 = exTools.ConvertBitmapFormat(bm3, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
+                item = exTools.GetByteArrayFromImage(bmp1, System.Drawing.Imaging.ImageFormat.Bmp);
+                ibmp1StartOffset = (int)exTools.fGetLEValueFromBytes(item, 0x0A, 4);
+
+                dtt = exTools.GetByteArrayFromImage(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+                iBmp2StartOffset = (int)exTools.fGetLEValueFromBytes(dtt, 0x0A, 4);
+
+                exTools.ExpandBit2Byte(ref item, ibmp1StartOffset, ref dtt, iBmp2StartOffset, ResolutionInfo.Width * ResolutionInfo.Height, 255, 0);
+                SetDataToMatrix(dtt);
+            }
+
+            bmp= null;
+            return true;
+        } 
+        public Bitmap ToBitmap()
+        {
+            Bitmap bmp;
+            int i, j, x, y;
+            UInt32 col=0;
+            // The bitmap uses the default 32bpp ARGB format whatever the panel depth.
+            bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height);
+            Graphics g = System.Drawing.Graphics.FromImage(bmp);
+
+            g.Clear(Color.Black);
+
+            x = ResolutionInfo.Width;
+            y = ResolutionInfo.Height;
+            for (j = 0; j < y; j++)
+            {
+                for (i = 0; i < x; i++)
+                {
+                    col = this.PixelData[i, j];
+                    if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
+                    {
+                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor((UInt32)col));
+                    }
+                    else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
+                    {
+                        // The 24-bit converter is used here too because in 16-bit mode the matrix
+                        // holds 24-bit colours, as SetDataToMatrix stores them.
+                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor((UInt32)col));
+                    }
+                    else
+                    {
+                        bmp.SetPixel(i, j, exTools.ConvertByteToColor((byte)col));
+                    }
+                }
+            }
+
+            
+            return bmp;
+        }
+
+        /// <summary>
+        /// Copies bmp into the matrix with its top-left pixel at (iPositionToColumn,
+        /// iPositionToRow), cutting off whatever lies past the right or bottom edge. In monochrome
+        /// mode drawColor is written for pixels not equal to Color.Black; other modes convert each
+        /// colour to the panel depth.
+        /// </summary>
+        public void StampImage(Bitmap bmp, int iPositionToColumn, int iPositionToRow, UInt32 drawColor)
+        {
+            int I_bmp, J_bmp;
+            int I_dis, J_dis;
+
+            Color c;
+            I_dis = ResolutionInfo.Width;
+            J_dis = ResolutionInfo.Height;
+
+            I_bmp = 0;
+            J_bmp = 0;
+            for (int j = iPositionToRow; j < J_dis; j++)  //row number
+            {
+                I_bmp = 0;
+                if ((j - iPositionToRow) >= bmp.Height) break;                    //we are out of bitmap row bound
+                if ((j - iPositionToRow) >= 0)                                 //we are in proper row index for bitmap too here
+                {
+                    for (int i = iPositionToColumn; i < I_dis; i++)             //column number
+                    {
+                        if ((i - iPositionToColumn) >= bmp.Width) break;           //we are out of bitmap column bound
+                        if (((i - iPositionToColumn) >= 0) && (i >= 0) && (j >= 0))
+                        {
+                            c = bmp.GetPixel(I_bmp, J_bmp);
+                            this.PixelData[i, j] = ConvertColor(c, drawColor);
+                            I_bmp += 1;
+                        }
+                    }
+                    J_bmp += 1;
+                }
+            }
+        }
+    }
+}
