@@ -19,7 +19,7 @@ using WinAPI;
 
 namespace tons
 {
-    public class exTools
+    public static class exTools
     {
         const byte ll = 192;
         const byte mm = 56;
@@ -234,7 +234,7 @@ namespace tons
             }
             return tValue;
         }
-        public static Bitmap ConvertBitmapFormat(Bitmap src, PixelFormat targetFormat)
+        public static Bitmap ConvertBitmapFormat(this Bitmap src, PixelFormat targetFormat)
         {
             Bitmap bmpTarget = new Bitmap(src);
             Rectangle rectTarget = new Rectangle(
@@ -294,7 +294,7 @@ namespace tons
             return bitData;
         }
         //
-        public static byte[] GetByteArrayFromImage(Bitmap img, ImageFormat fmt)
+        public static byte[] GetByteArrayFromImage(this Bitmap img, ImageFormat fmt)
         {
             if (img == null)
                 return null;
@@ -563,7 +563,7 @@ namespace tons
             }
             return true;
         }
-        public static byte[] fGetBinaryFromHex(string hex)
+        public static byte[] fGetBinaryFromHex(this string hex)
         {
             char[] chartrim = { '0', 'x', 'X' };
             // TrimStart removes every leading '0', 'x' and 'X', not just a "0x" prefix. So
@@ -603,7 +603,7 @@ namespace tons
             }
             return rString;
         }
-        public static string fGetHexFromBinary(byte[] data, int startIdx = 0, int len = 0, int lineBytes = 0, bool bWithH = false)
+        public static string fGetHexFromBinary(this byte[] data, int startIdx = 0, int len = 0, int lineBytes = 0, bool bWithH = false)
         {
             int i = 0, lineCount = 0;
             string rString = string.Empty;
@@ -797,7 +797,7 @@ namespace tons
             }
         }
         //不支持 binary transfer
-        public static ulong fGetBEValueFromBytes(byte[] buf, int pos, int len)
+        public static ulong fGetBEValueFromBytes(this byte[] buf, int pos, int len)
         {
             ulong val = 0;
             // Only the first 8 bytes fit a ulong; longer lengths are capped. Bytes 01 02 give
@@ -810,7 +810,7 @@ namespace tons
             }
             return val;
         }
-        public static ulong fGetLEValueFromBytes(byte[] buf, int pos, int len)
+        public static ulong fGetLEValueFromBytes(this byte[] buf, int pos, int len)
         {
             ulong val = 0;
             if (len > 8)
