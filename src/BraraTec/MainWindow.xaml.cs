@@ -196,11 +196,11 @@ namespace BraraTec
         public Dictionary<string, clsCommandStructure> AtCommands;
 
         /// <summary>
-        /// Both events are AutoResetEvent, so a WaitOne(0) that returns true also clears the signal
-        /// it reports.
+        /// Both events are ManualResetEvent, so a WaitOne(0) only reports the signal; it stays set
+        /// until Reset.
         /// </summary>
-        public AutoResetEvent NotifyForStopBatch = new AutoResetEvent(false);
-        public AutoResetEvent BatchOperationWorking = new AutoResetEvent(false);
+        public ManualResetEvent NotifyForStopBatch = new ManualResetEvent(false);
+        public ManualResetEvent BatchOperationWorking = new ManualResetEvent(false);
 
         #endregion
 
@@ -422,12 +422,12 @@ namespace BraraTec
             int to = pageNumbers[0];
 
             // Pasting a block onto itself does nothing. Page to + i is paired with source page
-            // TvMenuCopyTarget + i, and the bound is checked against the destination only.
+            // TvMenuCopyTarget + i, and the bound is checked against both blocks.
             if (to != TvMenuCopyTarget)
             {
                 for (int i = 0; i < 15; i++)
                 {
-                    if (i + pageNumbers[0] >= thePages.TotalPages) break;
+                    if (i + pageNumbers[0] >= thePages.TotalPages || TvMenuCopyTarget + i >= thePages.TotalPages) break;
                     clsPageContent p = thePages.GetPage(TvMenuCopyTarget + i);
                     thePages.GetPage(to + i).Copy(ref p);
                 }

@@ -105,11 +105,11 @@ namespace BraraTec
 
         #region Copy page.
         /// <summary>
-        /// Macros is refilled item by item, so this page never shares the source's list.
+        /// Macros is refilled item by item, so this page never shares the source's list. PageNo stays
+        /// this page's own, so its macros still select this page.
         /// </summary>
         public void Copy(ref clsPageContent src)
         {
-            this.PageNo = src.PageNo;
             this.ImagePath = src.ImagePath;
             this.Macros.Clear();
             foreach (var item in src.Macros)
