@@ -44,7 +44,7 @@ public class SerialLinkTests : IDisposable
     }
 
     [Fact]
-    public void SendTextEx_ModuleGetsTheTextAndAnswersE_NoAnswerTimesOut_ClosedPortRefuses()
+    public async Task SendTextEx_ModuleGetsTheTextAndAnswersE_NoAnswerTimesOut_ClosedPortRefuses()
     {
         var myComm = new clsCommSet();
         Assert.True(myComm.UartConnect(programEnd, 921600));
@@ -54,11 +54,11 @@ public class SerialLinkTests : IDisposable
         Thread.Sleep(100);
         Assert.Equal(0, module.BytesToRead);
         module.Write(new byte[] { 69 }, 0, 1);
-        Assert.True(sent.Result);
+        Assert.True(await sent);
 
         var unanswered = Task.Run(() => myComm.SendTextEx("atd2=()", -1));
         Assert.Equal("atd2=()", ModuleReads(7));
-        Assert.False(unanswered.Result);
+        Assert.False(await unanswered);
 
         myComm.CloseAll();
         Assert.False(myComm.SendTextEx("atd2=()", -1));
