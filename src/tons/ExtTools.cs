@@ -7,7 +7,7 @@ namespace tons
         /// </summary>
         public static byte[] Get4bytes(uint v)
         {
-            return new byte[] { (byte)v, (byte)(v >> 8), (byte)(v >> 16), (byte)(v >> 24) };
+            return exTools.fConvert4bytes((int)v);
         }
 
         public static byte[] Get3bytes(uint v)
