@@ -444,7 +444,7 @@ namespace BraraTec
         {
             // Only decimal text is stored, and any other text leaves the previous wait period in
             // place.
-            if (exTools.fCheckNumberFormat(((TextBox)sender).Text, exTools.enumNumberCheckFormat.ncfNumberInDecimal))
+            if (((TextBox)sender).Text != string.Empty && exTools.fCheckNumberFormat(((TextBox)sender).Text, exTools.enumNumberCheckFormat.ncfNumberInDecimal))
             {
                 thePages.ImageWaitPeriod = Convert.ToInt32(((TextBox)sender).Text);
             }
@@ -452,7 +452,7 @@ namespace BraraTec
 
         private void TxtCommandWaitPeriod_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (exTools.fCheckNumberFormat(((TextBox)sender).Text, exTools.enumNumberCheckFormat.ncfNumberInDecimal))
+            if (((TextBox)sender).Text != string.Empty && exTools.fCheckNumberFormat(((TextBox)sender).Text, exTools.enumNumberCheckFormat.ncfNumberInDecimal))
             {
                 thePages.CommandWaitPeriod = Convert.ToInt32(((TextBox)sender).Text);
             }
