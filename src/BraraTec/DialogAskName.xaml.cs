@@ -20,6 +20,7 @@ namespace BraraTec
         public DialogAskName()
         {
             InitializeComponent();
+            DataContext = Application.Current.MainWindow;
         }
 
         #region Dialog clode event

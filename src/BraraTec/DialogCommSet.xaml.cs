@@ -15,6 +15,7 @@ namespace BraraTec
         public DialogCommSet()
         {
             InitializeComponent();
+            DataContext = Application.Current.MainWindow;
             ScanPort();
             this.cmbxBaudRate.Items.Add("115200");
             this.cmbxBaudRate.Items.Add("576000");

@@ -41,6 +41,7 @@ namespace BraraTec
             // view loop, so all of these must change together.
             thePages.CreatePages(200);
             InitializeComponent();
+            DataContext = this;
             ImgReset = exTools.LoadBitmapImage("empty.png");
 
             // Language files are read from the Languages folder under the current directory, with
@@ -187,6 +188,7 @@ namespace BraraTec
         BitmapImage ImgReset;
 
         public clsPagesCollection thePages;
+        public clsResourceManager rm { get; } = new clsResourceManager();
         public clsCommSet myComm;
 
         public System.Windows.Controls.Image[,] PageImages;
