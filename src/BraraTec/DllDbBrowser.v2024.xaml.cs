@@ -141,6 +141,14 @@ namespace BraraTec
 
             if (dlg.ShowDialog() == true)
             {
+                // With replace chosen for another record's name, that record is removed from both
+                // tables first. Names differing only in case are the same record.
+                if (dlg.bReplaceOriginal && !string.Equals(dlg.SelectedItem.Name, TargetForExtra.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    dbIndex.Delete("Name", dlg.SelectedItem.Name);
+                    dbMacros.Delete("Name", dlg.SelectedItem.Name);
+                }
+
                 // index maker
                 var resultA = dbIndex.Find("Name", TargetForExtra.Name).First();
                 resultA.Name = dlg.SelectedItem.Name;
@@ -178,6 +186,11 @@ namespace BraraTec
 
             if (dlg.ShowDialog() == true)
             {
+                // The source records are read first, as the replace below may remove them when
+                // the new name is their own.
+                var resultA = dbIndex.Find("Name", TargetForExtra.Name).First();
+                var resultB = dbMacros.Find("Name", TargetForExtra.Name).First();
+
                 // With replace chosen, the records that already hold the new name are removed from
                 // both tables before the copy is inserted.
                 if (dlg.bReplaceOriginal)
@@ -187,8 +200,6 @@ namespace BraraTec
                 }
 
                 // index maker
-                var resultA = dbIndex.Find("Name", TargetForExtra.Name).First();
-
                 resultA.Name = dlg.SelectedItem.Name;
                 resultA.Note = dlg.SelectedItem.Note;
                 // Id is reset to 0 so that Insert adds a new record with its own key instead of
@@ -198,8 +209,6 @@ namespace BraraTec
                 dbIndex.Insert(resultA);
 
                 // macros data maker
-                var resultB = dbMacros.Find("Name", TargetForExtra.Name).First();
-
                 resultB.Name = dlg.SelectedItem.Name;
                 resultB.Id = 0;
 

@@ -925,10 +925,11 @@ namespace BraraTec
             {
                 if (myComm.uart.IsDeviceCreated)
                 {
-                    myComm.SendAtCommand(cmd, out err);
-
-                    //err is not been used
-                    MessageBox.Show(MultiLingualService.Get("SendingOK"), MultiLingualService.Get("Done"), MessageBoxButton.OK, MessageBoxImage.Information);
+                    // A failed send shows its error instead of the success message.
+                    if (myComm.SendAtCommand(cmd, out err))
+                        MessageBox.Show(MultiLingualService.Get("SendingOK"), MultiLingualService.Get("Done"), MessageBoxButton.OK, MessageBoxImage.Information);
+                    else
+                        MessageBox.Show(err?.Message ?? cmd, MultiLingualService.Get("CommError"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
                 else
                 {

@@ -217,17 +217,10 @@ namespace BraraTec
                             byte[] realBytes = new byte[ComparedBitmap.Width * ComparedBitmap.Height * Rate];
                             int evenWidth;
 
-                            // The source row stride is the width rounded up to a multiple of 8
-                            // pixels, so a width of 100 becomes 104. An 8-bit row is then read 104
-                            // bytes after the previous one, and a 16-bit row 208 bytes after it.
-                            if (ComparedBitmap.Width % 8 != 0)
-                            {
-                                evenWidth = (ComparedBitmap.Width / 8 + 1) * 8;
-                            }
-                            else
-                            {
-                                evenWidth = ComparedBitmap.Width;
-                            }
+                            // The source row stride is the BMP row length in bytes, padded to a
+                            // multiple of 4. A width of 99 gives 100 in 8-bit mode, 200 in 16-bit
+                            // mode and 300 in 24-bit mode.
+                            evenWidth = (ComparedBitmap.Width * Rate + 3) / 4 * 4;
 
                             // the height can't be a odd number.
                             for (int y = 0; y < ComparedBitmap.Width; y++)
@@ -240,21 +233,21 @@ namespace BraraTec
                                         if (this.resinfo.myColorMode == enumColorMode.CM_16Bit)
                                         {
                                             // 20170605 Isuue022 => BMP file in Little endian for 16 bit mode
-                                            realBytes[(x * ComparedBitmap.Width + y) * 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + (x * evenWidth + y) * 2] : pngBytes[LhsOffset + (x * evenWidth + y) * 2 + 1];
+                                            realBytes[(x * ComparedBitmap.Width + y) * 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 2] : pngBytes[LhsOffset + x * evenWidth + y * 2 + 1];
                                             // The output is packed with no row padding. In 16-bit
                                             // mode the two bytes keep file order when
                                             // bSystemByteInLittleEndian is set and are swapped
                                             // otherwise.
-                                            realBytes[(x * ComparedBitmap.Width + y) * 2 + 1] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + (x * evenWidth + y) * 2 + 1] : pngBytes[LhsOffset + (x * evenWidth + y) * 2];
+                                            realBytes[(x * ComparedBitmap.Width + y) * 2 + 1] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 2 + 1] : pngBytes[LhsOffset + x * evenWidth + y * 2];
                                         }
                                         else if (this.resinfo.myColorMode == enumColorMode.CM_24Bit)
                                         {
                                             // In 24-bit mode the first and third bytes swap places
                                             // when bSystemByteInLittleEndian is not set; the
                                             // middle byte always stays put.
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + (x * evenWidth + y) * 3] : pngBytes[LhsOffset + (x * evenWidth + y) * 3 + 2];
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 1] = pngBytes[LhsOffset + (x * evenWidth + y) * 3 + 1];
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + (x * evenWidth + y) * 3 + 2] : pngBytes[LhsOffset + (x * evenWidth + y) * 3];
+                                            realBytes[(x * ComparedBitmap.Width + y) * 3] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 3] : pngBytes[LhsOffset + x * evenWidth + y * 3 + 2];
+                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 1] = pngBytes[LhsOffset + x * evenWidth + y * 3 + 1];
+                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 3 + 2] : pngBytes[LhsOffset + x * evenWidth + y * 3];
                                         }
                                     }
                                     else
@@ -325,6 +318,10 @@ namespace BraraTec
                 }
             }
 
+            // Disposing the image releases the lock on its file.
+            pngImage?.Dispose();
+            pngBitmap?.Dispose();
+            ComparedBitmap?.Dispose();
             pngBitmap = null;
             ComparedBitmap = null;
 

@@ -118,16 +118,16 @@ public class PageSetDatabaseTests : IDisposable
     // OnContextMenuPaste
     void Paste(string from, string to, bool bReplaceOriginal)
     {
+        var resultA = dbIndex.Find("Name", from).First();
+        var resultB = dbMacros.Find("Name", from).First();
         if (bReplaceOriginal)
         {
             dbIndex.Delete("Name", to);
             dbMacros.Delete("Name", to);
         }
-        var resultA = dbIndex.Find("Name", from).First();
         resultA.Name = to;
         resultA.Id = 0;
         dbIndex.Insert(resultA);
-        var resultB = dbMacros.Find("Name", from).First();
         resultB.Name = to;
         resultB.Id = 0;
         dbMacros.Insert(resultB);
