@@ -28,6 +28,8 @@ namespace tons
             {
                 // After this the list is no longer refreshed.
                 _deviceWatcher.Stop();
+                _deviceWatcher.EventArrived -= _deviceWatcher_EventArrived;
+                _deviceWatcher.Dispose();
             }
 
             void _deviceWatcher_EventArrived(object sender, EventArrivedEventArgs e)
@@ -488,10 +490,10 @@ namespace tons
                     buf[offset + recCount] = (byte)rx;
                     recCount++;
 
-                    // The limit is buf.Length, not buf.Length - offset. With a 4-byte buffer and
-                    // offset 0, the fourth byte gives -2 even though all four were stored. This
-                    // check also runs before the count check.
-                    if (recCount >= buf.Length)
+                    // The buffer is full when offset + recCount reaches buf.Length. With a 4-byte
+                    // buffer and offset 0, the fourth byte gives -2 even though all four were
+                    // stored. This check also runs before the count check.
+                    if (offset + recCount >= buf.Length)
                     {
                         recCount = -2;
                         endMsg = true;
@@ -593,7 +595,8 @@ namespace tons
             {
                 // LIKE '%COM%' also matches names that merely contain "COM". The "(COM" test keeps
                 // only captions that carry a port suffix, such as "USB Serial Device (COM3)".
-                ManagementObjectCollection mos = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%COM%'").Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%COM%'");
+                using ManagementObjectCollection mos = searcher.Get();
                 foreach (ManagementObject mo in mos)
                 {
                     o = mo["Caption"];
@@ -601,6 +604,7 @@ namespace tons
                         {
                             if (o.ToString().Contains("(COM")) { ports.Add(mo["Caption"].ToString()); }
                         }
+                    mo.Dispose();
                 }
             }
             catch(Exception)

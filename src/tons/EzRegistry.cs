@@ -53,7 +53,9 @@ public class EzRegistry
         try
         {
             // Unlike the constructor, AppName is not lowercased here.
+            RegistryKey previous = _Base_RegistryKey;
             _Base_RegistryKey = _Root_RegistryKey.CreateSubKey(AppName);
+            previous.Close();
             _Root_RegistryKey.Flush();
             return true;
         }
@@ -71,7 +73,7 @@ public class EzRegistry
         {
             // Only int is stored as DWord and string as String. bool, uint and double are stored
             // as their ToString text, and the Get methods convert that text back.
-            myKey.SetValue(name, data);
+            using (myKey) myKey.SetValue(name, data);
             return true;
         }
         catch (Exception e)
@@ -86,7 +88,7 @@ public class EzRegistry
         try
         {
             // defV is returned when the value is missing. An exception gives null instead.
-            return myKey.GetValue(name, defV);
+            using (myKey) return myKey.GetValue(name, defV);
         }
         catch (Exception e)
         {
@@ -119,7 +121,7 @@ public class EzRegistry
     {
         try
         {
-            return (GetSubRegKey(secName).GetSubKeyNames());
+            using (RegistryKey section = GetSubRegKey(secName)) return (section.GetSubKeyNames());
         }
         catch (Exception e)
         {

@@ -91,9 +91,9 @@ namespace tons
             switch (ResolutionInfo.myColorMode)
             {
                 case enumColorMode.CM_BlackWhite:
-                    // In monochrome mode defaulWhite is stored for any colour that does not
-                    // compare equal to Color.Black. StampImage passes its draw colour here.
-                    result = (colorVal == System.Drawing.Color.Black ? (uint)0 : defaulWhite);
+                    // In monochrome mode defaulWhite is stored for any colour whose ARGB value is
+                    // not that of Color.Black. StampImage passes its draw colour here.
+                    result = (colorVal.ToArgb() == System.Drawing.Color.Black.ToArgb() ? (uint)0 : defaulWhite);
                     break;
 
                 case enumColorMode.CM_8Bit:
@@ -160,6 +160,7 @@ namespace tons
             Boolean bX3;
             int index=0;
             int ps, ln, lineLen;
+            int bytesPerPixel = Math.Max((int)ResolutionInfo.myColorMode, 1);
             byte[] result = null;
             byte[] tmp=null;
             int OffsetfortFT = 0;
@@ -174,6 +175,7 @@ namespace tons
             {
                 switch (ResolutionInfo.myColorMode)
                 {
+                    case enumColorMode.CM_BlackWhite:
                     case enumColorMode.CM_8Bit:
                         bmp= new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
                         break;
@@ -193,6 +195,7 @@ namespace tons
                 // Offset 0x0A of a BMP file header holds the start of the pixel data. Every write
                 // below adds this offset.
                 OffsetfortFT = (int)exTools.fGetLEValueFromBytes(result, 0x0A, 4);
+                bmp.Dispose();
             }
             else
             {
@@ -216,22 +219,15 @@ namespace tons
                     default: break;
                 }
             }
+            // lineLen counts bytes. BMP rows are padded to a multiple of 4 bytes: width 99 gives
+            // 100 in 8-bit mode, 200 in 16-bit mode and 300 in 24-bit mode. Raw rows are not padded.
             if (bSetIntoBMP)
             {
-                // BMP rows are rounded up to a multiple of 8 pixels. Width 100 gives lineLen 104,
-                // so pixel (x, y) is at index y*104 + x.
-                if ((ResolutionInfo.Width % 8) != 0)
-                {
-                    lineLen = (ResolutionInfo.Width / 8 + 1) * 8;
-                }
-                else
-                {
-                    lineLen = ResolutionInfo.Width;
-                }
+                lineLen = (ResolutionInfo.Width * bytesPerPixel + 3) / 4 * 4;
             }
             else
             {
-                lineLen = ResolutionInfo.Width;
+                lineLen = ResolutionInfo.Width * bytesPerPixel;
             }
 
             tmp= new byte[3];
@@ -239,9 +235,8 @@ namespace tons
             {
                 for (ln = 0; ln < ResolutionInfo.Width; ln++)
                 {
-                    // index counts pixels. The 16-bit and 24-bit branches multiply it by 2 and 3
-                    // to get the byte position.
-                    index = ps * lineLen + ln;
+                    // index is the byte position of the pixel's first byte.
+                    index = ps * lineLen + ln * bytesPerPixel;
                     if (bIsColorData)
                     {
                         if (ResolutionInfo.myColorMode == enumColorMode.CM_8Bit)
@@ -254,8 +249,8 @@ namespace tons
                             tmp[0] = (byte)(colorData & 0xFF);
                             tmp[1] = (byte)((colorData>>8) & 0xFF);
                            // Little-endian puts the low byte first.
-                           result[2*index+ OffsetfortFT] = (bInLittleEndian ?tmp[0]: tmp[1]);
-                            result[2 * index + OffsetfortFT+1] = (bInLittleEndian ? tmp[1] : tmp[0]);
+                           result[index+ OffsetfortFT] = (bInLittleEndian ?tmp[0]: tmp[1]);
+                            result[index + OffsetfortFT+1] = (bInLittleEndian ? tmp[1] : tmp[0]);
                         }
                         else if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
                         {
@@ -264,9 +259,9 @@ namespace tons
                             tmp[2] = (byte)((this.PixelData[ln, ps] >> 16) & 0xFF);
                             // Little-endian yields blue, green, red, the byte order BMP uses for
                             // 24-bit data. Big-endian yields red, green, blue.
-                            result[3 * index + OffsetfortFT] = (bInLittleEndian ? tmp[0] : tmp[2]);
-                            result[3 * index + OffsetfortFT+1] = tmp[1];
-                            result[3 * index + OffsetfortFT+2] = ( bInLittleEndian ? tmp[2] : tmp[0]);
+                            result[index + OffsetfortFT] = (bInLittleEndian ? tmp[0] : tmp[2]);
+                            result[index + OffsetfortFT+1] = tmp[1];
+                            result[index + OffsetfortFT+2] = ( bInLittleEndian ? tmp[2] : tmp[0]);
 
                         }
                     }
@@ -361,6 +356,7 @@ namespace tons
             }
             catch (Exception)
             {
+                images.Dispose();
                 return false;
             }
 
@@ -374,7 +370,7 @@ namespace tons
         {
             // ColorPalette has no public constructor, so a throwaway 8bpp bitmap supplies one with
             // 256 entries to overwrite.
-            var bmp = new Bitmap(64, 64, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            using var bmp = new Bitmap(64, 64, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
             ColorPalette palette = bmp.Palette;
             for (int i = 0; i < 256; i++)
             {
@@ -400,6 +396,7 @@ namespace tons
             int i, j;
             Boolean bWhiteByte;
             int offeset, length;
+            int bytesPerPixel = Math.Max((int)ResolutionInfo.myColorMode, 1);
 
             // BMP input starts its pixels at the header offset stored at 0x0A. Raw input starts at
             // byte 0.
@@ -412,25 +409,24 @@ namespace tons
                 offeset = 0;
             }
 
-            // Rows are taken as padded to a multiple of 8 pixels, the same rounding GetByteArray
-            // applies in BMP mode.
-            if ((ResolutionInfo.Width % 8) != 0)
+            // length counts bytes. BMP rows are padded to a multiple of 4 bytes, as GetByteArray
+            // writes them in BMP mode, and raw rows are not padded.
+            if (bIsBmpData)
             {
-                length = (ResolutionInfo.Width / 8 + 1)*8;
+                length = (ResolutionInfo.Width * bytesPerPixel + 3) / 4 * 4;
             }
             else
             {
-                length = ResolutionInfo.Width;
+                length = ResolutionInfo.Width * bytesPerPixel;
             }
             
             for (y =0; y < ResolutionInfo.Height; y++)
             {
                 for (x = 0; x < ResolutionInfo.Width; x++)
                 {
-                    i = (y * length + x);
-                    // Pixels whose byte index falls past the end of data keep their previous
-                    // value.
-                    if (offeset + i < data.Length)
+                    i = (y * length + x * bytesPerPixel);
+                    // Pixels whose bytes fall past the end of data keep their previous value.
+                    if (offeset + i + bytesPerPixel <= data.Length)
                     {
                         if (bIsColorData)
                         {
@@ -442,9 +438,9 @@ namespace tons
                             {
                                 // The two bytes are read low byte first, matching GetByteArray
                                 // with bInLittleEndian set.
-                                u = data[offeset + i * 2 + 1];
+                                u = data[offeset + i + 1];
                                 u <<= 8;
-                                u |= data[offeset + i * 2];
+                                u |= data[offeset + i];
                                 // In 16-bit mode the matrix keeps each colour as the 32-bit ARGB
                                 // value from ToArgb, not as a 565 word, so the top byte holds
                                 // alpha 0xFF. ToBitmap and GetByteArray read it back as a 24-bit
@@ -456,11 +452,11 @@ namespace tons
                             {
                                 // The bytes arrive blue, green, red, the BMP order, and are
                                 // assembled into 0xRRGGBB.
-                                u = data[offeset + i * 3 + 2];
+                                u = data[offeset + i + 2];
                                 u <<= 8;
-                                u |= data[offeset + i * 3 + 1];
+                                u |= data[offeset + i + 1];
                                 u <<= 8;
-                                u |= data[offeset + i * 3  ];
+                                u |= data[offeset + i];
                                 PixelData[x, y] = u;
                             }
 
@@ -500,9 +496,9 @@ namespace tons
             {
                 return false;
             }
-            // This blank bitmap in the panel format is only encoded, to supply a BMP byte buffer
-            // of the right size for the monochrome path.
-            bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, ResolutionInfo.myPixelFormat);
+            // This blank 8-bit bitmap is only encoded, to supply a BMP byte buffer with one byte per
+            // pixel for the monochrome path.
+            bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
             // Pictures of another size are stretched to the panel size; the aspect ratio is not
             // kept.
             if (img.Width != ResolutionInfo.Width || img.Height != ResolutionInfo.Height)
@@ -537,9 +533,10 @@ namespace tons
             }
             else
             {
-                // Monochrome pictures go through 1bpp. ExpandBit2Byte then writes into the pixel
-                // area of dtt for Width*Height pixels, using 255 and 0 as the values, and
-                // SetDataToMatrix reads dtt.
+                // Monochrome pictures go through 1bpp. ExpandBit2Byte then writes each row into the
+                // pixel area of dtt, using 255 and 0 as the values, and SetDataToMatrix reads dtt.
+                // Both BMPs pad their rows to 4 bytes, so a row of item takes (Width + 31) / 32 * 4
+                // bytes and a row of dtt (Width + 3) / 4 * 4.
                 bmp1 = exTools.ConvertBitmapFormat(bm3, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
                 item = exTools.GetByteArrayFromImage(bmp1, System.Drawing.Imaging.ImageFormat.Bmp);
                 ibmp1StartOffset = (int)exTools.fGetLEValueFromBytes(item, 0x0A, 4);
@@ -547,10 +544,17 @@ namespace tons
                 dtt = exTools.GetByteArrayFromImage(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
                 iBmp2StartOffset = (int)exTools.fGetLEValueFromBytes(dtt, 0x0A, 4);
 
-                exTools.ExpandBit2Byte(ref item, ibmp1StartOffset, ref dtt, iBmp2StartOffset, ResolutionInfo.Width * ResolutionInfo.Height, 255, 0);
+                for (int row = 0; row < ResolutionInfo.Height; row++)
+                    exTools.ExpandBit2Byte(ref item, ibmp1StartOffset + row * ((ResolutionInfo.Width + 31) / 32 * 4), ref dtt, iBmp2StartOffset + row * ((ResolutionInfo.Width + 3) / 4 * 4), ResolutionInfo.Width, 255, 0);
                 SetDataToMatrix(dtt);
             }
 
+            // The source file stays locked until img is disposed.
+            img.Dispose();
+            bmp.Dispose();
+            bmp1.Dispose();
+            bmp2.Dispose();
+            bm3.Dispose();
             bmp= null;
             return true;
         } 
@@ -561,7 +565,7 @@ namespace tons
             UInt32 col=0;
             // The bitmap uses the default 32bpp ARGB format whatever the panel depth.
             bmp = new Bitmap(ResolutionInfo.Width, ResolutionInfo.Height);
-            Graphics g = System.Drawing.Graphics.FromImage(bmp);
+            using Graphics g = System.Drawing.Graphics.FromImage(bmp);
 
             g.Clear(Color.Black);
 
@@ -623,8 +627,8 @@ namespace tons
                         {
                             c = bmp.GetPixel(I_bmp, J_bmp);
                             this.PixelData[i, j] = ConvertColor(c, drawColor);
-                            I_bmp += 1;
                         }
+                        I_bmp += 1;
                     }
                     J_bmp += 1;
                 }

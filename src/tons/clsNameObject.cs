@@ -52,15 +52,15 @@ public class clsNameObject{
         if (_Name == null) { str = " (null) : "; } else { str = _Name + " : "; }
 
         // A byte array prints as two-digit hex with a comma after every byte, e.g. {0x0A, 0xFF}
-        // gives "name : 0A,FF,".
-        if (_Value.GetType() == typeof(byte[]))
+        // gives "name : 0A,FF,". A null value prints nothing after the name.
+        if (_Value?.GetType() == typeof(byte[]))
         {
             foreach (byte b in ((byte[])_Value))
             {
                 str += b.ToString("X02") + ",";
             }
         }
-        else if (_Value.GetType() == typeof(byte))
+        else if (_Value?.GetType() == typeof(byte))
         {
             str += ((byte)_Value).ToString("X02");
         }
@@ -134,9 +134,9 @@ public class clsNameObject{
     public uint GetValueFrom4BytesBE() { return GetValueFrom4BytesBE(0); }
 
     /// <summary>
-    /// Big-endian over the whole array, first byte most significant: {0x12, 0x34, 0x56, 0x78} gives
-    /// 0x12345678. Bytes beyond four shift the earliest ones out. A single byte value is returned
-    /// as is.
+    /// Big-endian from idx to the end of the array, first byte most significant: {0x12, 0x34, 0x56,
+    /// 0x78} gives 0x12345678. Bytes beyond four shift the earliest ones out. A single byte value
+    /// is returned as is.
     /// </summary>
     public uint GetValueFrom4BytesBE(int idx)
     {
@@ -151,7 +151,7 @@ public class clsNameObject{
             {              
                 int length = ((byte[])_Value).Length;
                 dword = ((byte[])_Value)[idx];
-                for (int i = 1; i < length; i++)
+                for (int i = 1; i + idx < length; i++)
                 {
                     dword <<= 8;
                     dword += ((byte[])_Value)[i + idx];

@@ -174,8 +174,8 @@ public class clsNameObjects : clsNameObject
     //-------------------------------------------------
     public char GetChar(String name) { return (GetChar(name, 0)); }
     /// <summary>
-    /// A string value needs idx inside its length. A char value is returned only for idx 0.
-    /// Anything else gives '\0'.
+    /// A string value gives its character at idx when idx is inside its length. A char value is
+    /// returned only for idx 0. Anything else gives '\0'.
     /// </summary>
     public char GetChar(String name, int idx)
     {
@@ -188,7 +188,7 @@ public class clsNameObjects : clsNameObject
             {
                 if (obj._Value.GetType() == typeof(String))
                 {
-                    temp = ((String)(obj._Value)).ToCharArray()[idx];
+                    if (idx < ((String)(obj._Value)).Length) temp = ((String)(obj._Value)).ToCharArray()[idx];
                 }
                 else if (obj._Value.GetType() == typeof(char))
                 {
@@ -225,8 +225,8 @@ public class clsNameObjects : clsNameObject
                 }
             }
         }
-        // Cuts the trailing comma, so at least one field must have been written.
-        return temp.Substring(0, temp.Length - 1);
+        // Cuts the trailing comma; with no field written the text stays empty.
+        return temp.Length > 0 ? temp.Substring(0, temp.Length - 1) : temp;
     }
     //-------------------------------------------------
     public String ToCSV()
@@ -240,7 +240,7 @@ public class clsNameObjects : clsNameObject
             str += ",";
             temp += str;
         }
-        return temp.Substring(0, temp.Length - 1);
+        return temp.Length > 0 ? temp.Substring(0, temp.Length - 1) : temp;
     }
 
 
@@ -255,11 +255,11 @@ public class clsNameObjects : clsNameObject
             str = obj.ToString() + ",";
             temp += str;
         }
-        return temp.Substring(0, temp.Length - 1);
+        return temp.Length > 0 ? temp.Substring(0, temp.Length - 1) : temp;
     }
 
 
-    public bool GetValueInBool(String name) { return (GetValueInInt(name) != 0); }
+    public bool GetValueInBool(String name) { return (GetValue(name) != null && GetValueInInt(name) != 0); }
     //--------------------------------------------------
     public object? GetValue(String name)
     {
@@ -342,7 +342,7 @@ public class clsNameObjects : clsNameObject
             {
                 if (this.Items[i]._Name == name)
                 {
-                    this.Items.RemoveAt(i);
+                    this.Items.RemoveAt(i--);
 
                 }
             }
@@ -784,6 +784,7 @@ public class clsNameObjects : clsNameObject
         rbase = RegistryKey.OpenRemoteBaseKey(subRootKind, Environment.MachineName);
 
         if (rbase == null) { return false; }
+        _registry?.Dispose();
 
         try
         {
@@ -800,6 +801,7 @@ public class clsNameObjects : clsNameObject
             lastException = e;
             return false;
         }
+        finally { rbase.Dispose(); }
 
         return (_registry != null);
     }

@@ -51,9 +51,8 @@ namespace tons
 
                 // A ':' in the second character is read as a drive path. Anything else, UNC paths
                 // included, is resolved against the application folder, and names shorter than 2
-                // characters throw. OpenWrite does not truncate, so an existing longer file keeps
-                // its bytes beyond data.Length.
-                FileStream fs = (fname[1] == ':') ? File.OpenWrite(fname) : File.OpenWrite(AppContext.BaseDirectory + fname);
+                // characters throw. An existing file is truncated first.
+                FileStream fs = (fname[1] == ':') ? File.Create(fname) : File.Create(AppContext.BaseDirectory + fname);
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(data);
                 bw.Close();
@@ -157,8 +156,8 @@ namespace tons
         }
         public static Color ConvertByteToColor(byte v)
         {
-            byte r = Bit2ToByte((byte)((v & '\xe0') >> 5));
-            int g = Bit2ToByte((byte)((v & '\x1c') >> 2));
+            byte r = Bit3ToByte((byte)((v & '\xe0') >> 5));
+            int g = Bit3ToByte((byte)((v & '\x1c') >> 2));
             int b = Bit2ToByte((byte)(v & '\x03'));
             return Color.FromArgb(r, g, b);
         }
@@ -248,6 +247,7 @@ namespace tons
             Kernel.CopyMemory(targetData.Scan0, bmpConv32bppData.Scan0, bmpConv32bppData.Stride * bmpConv32bppData.Height);
             bmpTarget.UnlockBits(bmpConv32bppData);
             targetImage.UnlockBits(targetData);
+            bmpTarget.Dispose();
             return (targetImage);
         }
         public static Bitmap RotateImage(Image img, RotateFlipType way = RotateFlipType.RotateNoneFlipY)
@@ -331,42 +331,44 @@ namespace tons
         public static Size GetTextImageSize(string sImageText, string fntName = "Georgia", FontStyle fntStyle = FontStyle.Regular, int fntSize = 20)
         {
             //$$ - Size
-            Bitmap bm = new Bitmap(1, 1);
+            using Bitmap bm = new Bitmap(1, 1);
             Size size = new Size();
-            Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
+            using Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
             // The 1x1 bitmap only supplies a Graphics to measure with. The sizes are truncated,
             // not rounded up.
-            Graphics newGraphic = Graphics.FromImage(bm);
+            using Graphics newGraphic = Graphics.FromImage(bm);
             size.Width = (int)newGraphic.MeasureString(sImageText, f).Width;
             size.Height = (int)newGraphic.MeasureString(sImageText, f).Height;
             return size;
         }
         public static Bitmap CreateImageFromText(Size bmpSize, string sImageText, Color forecolor, Color backcolor, string fntName = "Georgia", FontStyle fntStyle = FontStyle.Regular, int fntSize = 20, bool bMultiline = false)
         {
-            Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
+            using Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
+            using SolidBrush brush = new SolidBrush(forecolor);
             Bitmap bmp = new Bitmap(bmpSize.Width, bmpSize.Height, PixelFormat.Format32bppRgb);
 
-            Graphics newGraphic = Graphics.FromImage(bmp);
+            using Graphics newGraphic = Graphics.FromImage(bmp);
             newGraphic.Clear(backcolor);
             newGraphic.SmoothingMode = SmoothingMode.HighQuality;
             newGraphic.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
             // Multiline text wraps inside the bitmap rectangle. Single-line text starts at the
             // origin and is clipped at the edges.
             if (bMultiline)
-                newGraphic.DrawString(sImageText, f, new SolidBrush(forecolor), new Rectangle(0, 0, bmpSize.Width, bmpSize.Height));
+                newGraphic.DrawString(sImageText, f, brush, new Rectangle(0, 0, bmpSize.Width, bmpSize.Height));
             else
-                newGraphic.DrawString(sImageText, f, new SolidBrush(forecolor), 0, 0);
+                newGraphic.DrawString(sImageText, f, brush, 0, 0);
             newGraphic.Flush();
             return (bmp);
         }
         public static void DrawTextImage(Bitmap drawBmp, int x, int y, string sImageText, Color forecolor, Color backcolor, string fntName = "Georgia", FontStyle fntStyle = FontStyle.Regular, int fntSize = 20)
         {
-            Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
-            Graphics newGraphic = Graphics.FromImage(drawBmp);
+            using Font f = new Font(fntName, fntSize, fntStyle, GraphicsUnit.Pixel);
+            using SolidBrush brush = new SolidBrush(forecolor);
+            using Graphics newGraphic = Graphics.FromImage(drawBmp);
             newGraphic.SmoothingMode = SmoothingMode.HighQuality;
             // Single-bit rendering keeps glyph pixels at exactly forecolor, without blended edges.
             newGraphic.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-            newGraphic.DrawString(sImageText, f, new SolidBrush(forecolor), x, y);
+            newGraphic.DrawString(sImageText, f, brush, x, y);
             newGraphic.Flush();
         }
         //$$: 倒數吿示 ms => infinite error due to overflow
@@ -565,10 +567,9 @@ namespace tons
         }
         public static byte[] fGetBinaryFromHex(this string hex)
         {
-            char[] chartrim = { '0', 'x', 'X' };
-            // TrimStart removes every leading '0', 'x' and 'X', not just a "0x" prefix. So
-            // "0x0012" becomes "12" and gives one byte, and "000" gives an empty array.
-            hex = hex.TrimStart(chartrim);
+            // Only a "0x" or "0X" prefix is removed, so "0x0012" gives the two bytes 00 12.
+            if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                hex = hex.Substring(2);
             if (!fCheckNumberFormat(hex, enumNumberCheckFormat.ncfNumberInHex))
                 return new byte[1];
             if (hex.Length % 2 == 1)
@@ -702,13 +703,13 @@ namespace tons
         public static string fBinToUnicodeString(byte[] bc)
         {
             int iPos;
-            byte[] c1 = new byte[bc.Length * 2];
+            byte[] c1 = new byte[bc.Length * 2 + 2];
             iPos = 0;
-            for (int i = 0; i < bc.Length - 1; i++)
+            for (int i = 0; i < bc.Length; i++)
             {
                 Thread.Sleep(0);
                 // Decoding stops at the first CR LF pair.
-                if ((bc[i] == 0x0d) && (bc[i + 1] == 0x0a))   // /r/n patch
+                if ((bc[i] == 0x0d) && (i + 1 < bc.Length) && (bc[i + 1] == 0x0a))   // /r/n patch
                     break;
                 if (i + 1 == bc.Length)
                 {
@@ -730,8 +731,8 @@ namespace tons
                     c1[iPos++] = bc[i];
                 }
             }
-            // c1 has room for two bytes per input byte, and every byte not written stays zero. The
-            // result therefore ends in U+0000 characters, at least one.
+            // c1 has room for two bytes per input byte plus the final U+0000, and every byte not
+            // written stays zero. The result therefore ends in U+0000 characters, at least one.
             c1[iPos++] = 0;
             c1[iPos] = 0;
             return Encoding.BigEndianUnicode.GetString(c1);
@@ -748,7 +749,7 @@ namespace tons
                 // Searching from from + 1 keeps a CR at the current start from ending the piece at
                 // once. Every piece after the first therefore starts with its '\r', and with '\n'
                 // when the text uses CR LF.
-                idx = content.IndexOf('\r', from + 1);
+                idx = content.IndexOf('\r', Math.Min(from + 1, content.Length));
                 if (idx > 0)
                     rString = content.Substring(from, idx - from);
                 else
@@ -848,7 +849,7 @@ namespace tons
             if (nDays >= 0)
                 return refTime.Add(ts);
             else
-                return refTime.Subtract(ts);
+                return refTime.Subtract(ts.Duration());
         }
         public static int fGetWeekNumber(System.DateTime dtPassed)
         {

@@ -50,4 +50,30 @@ public class NameObjectsTests
         Assert.Equal("07", objs.GetValueInString("id"));
         Assert.Equal("Bob", objs.GetValueInString("name"));
     }
+
+    [Fact]
+    public void Text_OfAnEmptyListOrAnItemWithNoValue_GivesNoError()
+    {
+        var objs = new clsNameObjects();
+
+        Assert.Equal("", objs.ToString());
+        Assert.Equal("", objs.ToCSV());
+        Assert.Equal("", objs.ToCSVWithName(false, null));
+
+        objs.AddParam("a");
+        Assert.Equal("a : ", objs.ToString());
+    }
+
+    [Fact]
+    public void Readers_MissingNameIsNotTrue_AndBigEndianFromAnIndexRunsToTheEnd()
+    {
+        var objs = new clsNameObjects();
+        objs.InsertValue("on", 1);
+
+        Assert.True(objs.GetValueInBool("on"));
+        Assert.False(objs.GetValueInBool("missing"));
+
+        objs.InsertValue("word", new byte[] { 0x12, 0x34, 0x56 });
+        Assert.Equal(0x3456u, objs.GetObject("word")!.GetValueFrom4BytesBE(1));
+    }
 }

@@ -81,6 +81,12 @@ public class SerialLinkTests : IDisposable
 
         var small = new byte[3];
         Assert.Equal(-2, uart.GetByte(ref small, 0, 69));
+
+        // From offset 1 a 3-byte buffer is full after two bytes, and the next byte waits.
+        Assert.Equal(-2, uart.GetByte(ref small, 1, 69));
+        Assert.Equal("34", Encoding.ASCII.GetString(small, 1, 2));
+        Assert.Equal(1, uart.GetByte(ref small, 0, -1, 1));
+        Assert.Equal((byte)'5', small[0]);
         uart.Close();
     }
 }
