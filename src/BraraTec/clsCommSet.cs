@@ -218,9 +218,8 @@ namespace BraraTec
                             int evenWidth;
 
                             // The source row stride is the BMP row length in bytes, padded to a
-                            // multiple of 4. A width of 99 gives 100 in 8-bit mode, 200 in 16-bit
-                            // mode and 300 in 24-bit mode.
-                            evenWidth = (ComparedBitmap.Width * Rate + 3) / 4 * 4;
+                            // multiple of 4.
+                            evenWidth = exTools.fGetBmpRowBytes(ComparedBitmap.Width, Rate * 8);
 
                             // the height can't be a odd number.
                             for (int y = 0; y < ComparedBitmap.Width; y++)

@@ -219,11 +219,10 @@ namespace tons
                     default: break;
                 }
             }
-            // lineLen counts bytes. BMP rows are padded to a multiple of 4 bytes: width 99 gives
-            // 100 in 8-bit mode, 200 in 16-bit mode and 300 in 24-bit mode. Raw rows are not padded.
+            // lineLen counts bytes. BMP rows are padded to a multiple of 4 bytes; raw rows are not.
             if (bSetIntoBMP)
             {
-                lineLen = (ResolutionInfo.Width * bytesPerPixel + 3) / 4 * 4;
+                lineLen = exTools.fGetBmpRowBytes(ResolutionInfo.Width, bytesPerPixel * 8);
             }
             else
             {
@@ -413,7 +412,7 @@ namespace tons
             // writes them in BMP mode, and raw rows are not padded.
             if (bIsBmpData)
             {
-                length = (ResolutionInfo.Width * bytesPerPixel + 3) / 4 * 4;
+                length = exTools.fGetBmpRowBytes(ResolutionInfo.Width, bytesPerPixel * 8);
             }
             else
             {
@@ -535,8 +534,8 @@ namespace tons
             {
                 // Monochrome pictures go through 1bpp. ExpandBit2Byte then writes each row into the
                 // pixel area of dtt, using 255 and 0 as the values, and SetDataToMatrix reads dtt.
-                // Both BMPs pad their rows to 4 bytes, so a row of item takes (Width + 31) / 32 * 4
-                // bytes and a row of dtt (Width + 3) / 4 * 4.
+                // Both BMPs pad their rows to 4 bytes, so the rows of the 1bpp item and of the 8bpp
+                // dtt start at their own strides.
                 bmp1 = exTools.ConvertBitmapFormat(bm3, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
                 item = exTools.GetByteArrayFromImage(bmp1, System.Drawing.Imaging.ImageFormat.Bmp);
                 ibmp1StartOffset = (int)exTools.fGetLEValueFromBytes(item, 0x0A, 4);
@@ -545,7 +544,7 @@ namespace tons
                 iBmp2StartOffset = (int)exTools.fGetLEValueFromBytes(dtt, 0x0A, 4);
 
                 for (int row = 0; row < ResolutionInfo.Height; row++)
-                    exTools.ExpandBit2Byte(ref item, ibmp1StartOffset + row * ((ResolutionInfo.Width + 31) / 32 * 4), ref dtt, iBmp2StartOffset + row * ((ResolutionInfo.Width + 3) / 4 * 4), ResolutionInfo.Width, 255, 0);
+                    exTools.ExpandBit2Byte(ref item, ibmp1StartOffset + row * exTools.fGetBmpRowBytes(ResolutionInfo.Width, 1), ref dtt, iBmp2StartOffset + row * exTools.fGetBmpRowBytes(ResolutionInfo.Width, 8), ResolutionInfo.Width, 255, 0);
                 SetDataToMatrix(dtt);
             }
 

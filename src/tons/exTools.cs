@@ -293,6 +293,14 @@ namespace tons
             }
             return bitData;
         }
+        /// <summary>
+        /// The length in bytes of one BMP pixel row, padded to a multiple of 4: width 99 gives 100
+        /// at 8 bits per pixel, 200 at 16, 300 at 24 and 16 at 1.
+        /// </summary>
+        public static int fGetBmpRowBytes(int width, int bitsPerPixel)
+        {
+            return (width * bitsPerPixel + 31) / 32 * 4;
+        }
         //
         public static byte[] GetByteArrayFromImage(this Bitmap img, ImageFormat fmt)
         {
