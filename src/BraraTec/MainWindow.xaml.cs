@@ -330,7 +330,7 @@ namespace BraraTec
         //====================================================================
         #region TreeViewPageSelector
 
-        private int TvMenuCopyTarget = -1;
+        private int TvMenuCopySource = -1;
 
         private void ConvertTagToIndexes(string tag, out int[] index)
         {
@@ -365,7 +365,7 @@ namespace BraraTec
         {
             TreeViewItem selected = TreeViewPageSelector.SelectedItem as TreeViewItem;
             // Clearing also drops any pending copy and its yellow highlight.
-            TvMenuCopyTarget = -1;
+            TvMenuCopySource = -1;
             TreeViewPageSelector.Background = Brushes.Transparent;
 
             if (selected == null)
@@ -390,7 +390,7 @@ namespace BraraTec
         private void OnTvMenuCopy(object sender, RoutedEventArgs e)
         {
             TreeViewItem selected = TreeViewPageSelector.SelectedItem as TreeViewItem;
-            TvMenuCopyTarget = -1;
+            TvMenuCopySource = -1;
 
             if (selected == null)
             {
@@ -402,7 +402,7 @@ namespace BraraTec
             ConvertTagToIndexes((string)selected.Tag, out pageNumbers);
             // Only the first page number of the block is remembered, and the yellow background
             // marks that a paste is pending.
-            TvMenuCopyTarget = pageNumbers[0];
+            TvMenuCopySource = pageNumbers[0];
             TreeViewPageSelector.Background = Brushes.LightYellow;
 
         }
@@ -412,9 +412,9 @@ namespace BraraTec
             TreeViewPageSelector.Background = Brushes.Transparent;
 
             TreeViewItem selected = TreeViewPageSelector.SelectedItem as TreeViewItem;
-            if (selected == null || TvMenuCopyTarget < 0)
+            if (selected == null || TvMenuCopySource < 0)
             {
-                TvMenuCopyTarget = -1;
+                TvMenuCopySource = -1;
                 MessageBox.Show(MultiLingualService.Get("SelectNothing"), MultiLingualService.Get("SelectNothingT"), MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
@@ -424,19 +424,19 @@ namespace BraraTec
             int to = pageNumbers[0];
 
             // Pasting a block onto itself does nothing. Page to + i is paired with source page
-            // TvMenuCopyTarget + i, and the bound is checked against both blocks.
-            if (to != TvMenuCopyTarget)
+            // TvMenuCopySource + i, and the bound is checked against both blocks.
+            if (to != TvMenuCopySource)
             {
                 for (int i = 0; i < 15; i++)
                 {
-                    if (i + pageNumbers[0] >= thePages.TotalPages || TvMenuCopyTarget + i >= thePages.TotalPages) break;
-                    clsPageContent p = thePages.GetPage(TvMenuCopyTarget + i);
+                    if (i + pageNumbers[0] >= thePages.TotalPages || TvMenuCopySource + i >= thePages.TotalPages) break;
+                    clsPageContent p = thePages.GetPage(TvMenuCopySource + i);
                     thePages.GetPage(to + i).Copy(ref p);
                 }
                 UpdateDataToView(to);
             }
             // A paste is used once, and another Copy is needed before pasting again.
-            TvMenuCopyTarget = -1;
+            TvMenuCopySource = -1;
         }
 
         #endregion
@@ -951,7 +951,7 @@ namespace BraraTec
 
 
 
-        private void TxtCanIdInput_TextChanged(object sender, KeyboardFocusChangedEventArgs e)
+        private void TxtCanIdInput_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             string? filteredString = (sender as TextBox)?.Text;
             if (filteredString == null)
@@ -968,7 +968,7 @@ namespace BraraTec
         }
 
 
-        private void TxtCanIdOutput_TextChanged(object sender, KeyboardFocusChangedEventArgs e)
+        private void TxtCanIdOutput_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             string? filteredString = (sender as TextBox)?.Text;
             if (filteredString == null)
