@@ -209,22 +209,22 @@ namespace BraraTec
                             // The offset to the pixel data is read as a 4-byte little-endian value
                             // from the BMP file header. A plain 24-bit file gives 54; an 8-bit
                             // indexed file with a 256-entry palette gives 1078.
-                            int LhsOffset = (int)pngBytes.fGetLEValueFromBytes(0x0A, 4);    // 0x0E has moved to 0x0A 20130314.
+                            int PixelDataOffset = (int)pngBytes.fGetLEValueFromBytes(0x0A, 4);    // 0x0E has moved to 0x0A 20130314.
                             // The colour mode's enum value is used as the number of bytes per
                             // pixel; zero is raised to 1.
                             int Rate = (int)this.resinfo.myColorMode;
                             if (Rate == 0) Rate = 1;
                             byte[] realBytes = new byte[ComparedBitmap.Width * ComparedBitmap.Height * Rate];
-                            int evenWidth;
+                            int rowStride;
 
                             // The source row stride is the BMP row length in bytes, padded to a
                             // multiple of 4.
-                            evenWidth = exTools.fGetBmpRowBytes(ComparedBitmap.Width, Rate * 8);
+                            rowStride = exTools.fGetBmpRowBytes(ComparedBitmap.Width, Rate * 8);
 
                             // the height can't be a odd number.
-                            for (int y = 0; y < ComparedBitmap.Width; y++)
+                            for (int x = 0; x < ComparedBitmap.Width; x++)
                             {
-                                for (int x = 0; x < ComparedBitmap.Height; x++)
+                                for (int y = 0; y < ComparedBitmap.Height; y++)
                                 {
                                     // 20170605 Issue021 => 0x010000 means Black/White Mode( 1 BPP )
                                     if ((int)this.resinfo.myColorMode > 1)
@@ -232,26 +232,26 @@ namespace BraraTec
                                         if (this.resinfo.myColorMode == enumColorMode.CM_16Bit)
                                         {
                                             // 20170605 Isuue022 => BMP file in Little endian for 16 bit mode
-                                            realBytes[(x * ComparedBitmap.Width + y) * 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 2] : pngBytes[LhsOffset + x * evenWidth + y * 2 + 1];
+                                            realBytes[(y * ComparedBitmap.Width + x) * 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[PixelDataOffset + y * rowStride + x * 2] : pngBytes[PixelDataOffset + y * rowStride + x * 2 + 1];
                                             // The output is packed with no row padding. In 16-bit
                                             // mode the two bytes keep file order when
                                             // bSystemByteInLittleEndian is set and are swapped
                                             // otherwise.
-                                            realBytes[(x * ComparedBitmap.Width + y) * 2 + 1] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 2 + 1] : pngBytes[LhsOffset + x * evenWidth + y * 2];
+                                            realBytes[(y * ComparedBitmap.Width + x) * 2 + 1] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[PixelDataOffset + y * rowStride + x * 2 + 1] : pngBytes[PixelDataOffset + y * rowStride + x * 2];
                                         }
                                         else if (this.resinfo.myColorMode == enumColorMode.CM_24Bit)
                                         {
                                             // In 24-bit mode the first and third bytes swap places
                                             // when bSystemByteInLittleEndian is not set; the
                                             // middle byte always stays put.
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 3] : pngBytes[LhsOffset + x * evenWidth + y * 3 + 2];
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 1] = pngBytes[LhsOffset + x * evenWidth + y * 3 + 1];
-                                            realBytes[(x * ComparedBitmap.Width + y) * 3 + 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[LhsOffset + x * evenWidth + y * 3 + 2] : pngBytes[LhsOffset + x * evenWidth + y * 3];
+                                            realBytes[(y * ComparedBitmap.Width + x) * 3] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[PixelDataOffset + y * rowStride + x * 3] : pngBytes[PixelDataOffset + y * rowStride + x * 3 + 2];
+                                            realBytes[(y * ComparedBitmap.Width + x) * 3 + 1] = pngBytes[PixelDataOffset + y * rowStride + x * 3 + 1];
+                                            realBytes[(y * ComparedBitmap.Width + x) * 3 + 2] = this.resinfo.bSystemByteInLittleEndian ? pngBytes[PixelDataOffset + y * rowStride + x * 3 + 2] : pngBytes[PixelDataOffset + y * rowStride + x * 3];
                                         }
                                     }
                                     else
                                     {
-                                        realBytes[x * ComparedBitmap.Width + y] = pngBytes[LhsOffset + x * evenWidth + y];    // Since the height can't be a odd number, it must be a even number 20170517 To support Black/White Mode
+                                        realBytes[y * ComparedBitmap.Width + x] = pngBytes[PixelDataOffset + y * rowStride + x];    // Since the height can't be a odd number, it must be a even number 20170517 To support Black/White Mode
                                     }
                                 }
                             }

@@ -157,13 +157,13 @@ namespace tons
         public byte[] GetByteArray(Boolean bInLittleEndian, Boolean bSetIntoBMP = false, byte vDraw = 0xff, byte vNone = 0x00)
         {
             // Convert to a byte array in a TFT image format.
-            Boolean bX3;
+            Boolean bDraw;
             int index=0;
-            int ps, ln, lineLen;
+            int y, x, lineLen;
             int bytesPerPixel = Math.Max((int)ResolutionInfo.myColorMode, 1);
             byte[] result = null;
             byte[] tmp=null;
-            int OffsetfortFT = 0;
+            int PixelDataOffset = 0;
             Bitmap bmp = null;
 
             UInt16 colorData;
@@ -194,12 +194,12 @@ namespace tons
                 result = exTools.GetByteArrayFromImage(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
                 // Offset 0x0A of a BMP file header holds the start of the pixel data. Every write
                 // below adds this offset.
-                OffsetfortFT = (int)exTools.fGetLEValueFromBytes(result, 0x0A, 4);
+                PixelDataOffset = (int)exTools.fGetLEValueFromBytes(result, 0x0A, 4);
                 bmp.Dispose();
             }
             else
             {
-                OffsetfortFT = 0;
+                PixelDataOffset = 0;
                 switch (ResolutionInfo.myColorMode)
                 {
                     case enumColorMode.CM_BlackWhite:
@@ -230,37 +230,37 @@ namespace tons
             }
 
             tmp= new byte[3];
-            for (ps = 0; ps < ResolutionInfo.Height; ps++)
+            for (y = 0; y < ResolutionInfo.Height; y++)
             {
-                for (ln = 0; ln < ResolutionInfo.Width; ln++)
+                for (x = 0; x < ResolutionInfo.Width; x++)
                 {
                     // index is the byte position of the pixel's first byte.
-                    index = ps * lineLen + ln * bytesPerPixel;
+                    index = y * lineLen + x * bytesPerPixel;
                     if (bIsColorData)
                     {
                         if (ResolutionInfo.myColorMode == enumColorMode.CM_8Bit)
                         {
-                            result[index + OffsetfortFT]= (byte)this.PixelData[ln, ps];
+                            result[index + PixelDataOffset]= (byte)this.PixelData[x, y];
                         }
                         else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
                         {
-                            colorData = exTools.ConvertColor24ToColor16(this.PixelData[ln, ps]);
+                            colorData = exTools.ConvertColor24ToColor16(this.PixelData[x, y]);
                             tmp[0] = (byte)(colorData & 0xFF);
                             tmp[1] = (byte)((colorData>>8) & 0xFF);
                            // Little-endian puts the low byte first.
-                           result[index+ OffsetfortFT] = (bInLittleEndian ?tmp[0]: tmp[1]);
-                            result[index + OffsetfortFT+1] = (bInLittleEndian ? tmp[1] : tmp[0]);
+                           result[index+ PixelDataOffset] = (bInLittleEndian ?tmp[0]: tmp[1]);
+                            result[index + PixelDataOffset+1] = (bInLittleEndian ? tmp[1] : tmp[0]);
                         }
                         else if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
                         {
-                            tmp[0] = (byte)(this.PixelData[ln, ps] & 0xFF);
-                            tmp[1] = (byte)((this.PixelData[ln, ps] >> 8) & 0xFF);
-                            tmp[2] = (byte)((this.PixelData[ln, ps] >> 16) & 0xFF);
+                            tmp[0] = (byte)(this.PixelData[x, y] & 0xFF);
+                            tmp[1] = (byte)((this.PixelData[x, y] >> 8) & 0xFF);
+                            tmp[2] = (byte)((this.PixelData[x, y] >> 16) & 0xFF);
                             // Little-endian yields blue, green, red, the byte order BMP uses for
                             // 24-bit data. Big-endian yields red, green, blue.
-                            result[index + OffsetfortFT] = (bInLittleEndian ? tmp[0] : tmp[2]);
-                            result[index + OffsetfortFT+1] = tmp[1];
-                            result[index + OffsetfortFT+2] = ( bInLittleEndian ? tmp[2] : tmp[0]);
+                            result[index + PixelDataOffset] = (bInLittleEndian ? tmp[0] : tmp[2]);
+                            result[index + PixelDataOffset+1] = tmp[1];
+                            result[index + PixelDataOffset+2] = ( bInLittleEndian ? tmp[2] : tmp[0]);
 
                         }
                     }
@@ -268,8 +268,8 @@ namespace tons
                     {
                         // Monochrome output is one byte per pixel: any non-zero pixel becomes
                         // vDraw and zero becomes vNone.
-                        bX3 = (this.PixelData[ln, ps] > 0);
-                        result[OffsetfortFT + index] = (bX3 ? vDraw : vNone);
+                        bDraw = (this.PixelData[x, y] > 0);
+                        result[PixelDataOffset + index] = (bDraw ? vDraw : vNone);
                     }
                 }
             }
@@ -394,18 +394,18 @@ namespace tons
             UInt32 u;
             int i, j;
             Boolean bWhiteByte;
-            int offeset, length;
+            int PixelDataOffset, length;
             int bytesPerPixel = Math.Max((int)ResolutionInfo.myColorMode, 1);
 
             // BMP input starts its pixels at the header offset stored at 0x0A. Raw input starts at
             // byte 0.
             if (bIsBmpData)
             {
-                offeset = (int)exTools.fGetLEValueFromBytes(data, 0x0A, 4);
+                PixelDataOffset = (int)exTools.fGetLEValueFromBytes(data, 0x0A, 4);
             }
             else
             {
-                offeset = 0;
+                PixelDataOffset = 0;
             }
 
             // length counts bytes. BMP rows are padded to a multiple of 4 bytes, as GetByteArray
@@ -425,21 +425,21 @@ namespace tons
                 {
                     i = (y * length + x * bytesPerPixel);
                     // Pixels whose bytes fall past the end of data keep their previous value.
-                    if (offeset + i + bytesPerPixel <= data.Length)
+                    if (PixelDataOffset + i + bytesPerPixel <= data.Length)
                     {
                         if (bIsColorData)
                         {
                             if (ResolutionInfo.myColorMode == enumColorMode.CM_8Bit)
                             {
-                                PixelData[x, y] = (uint)(data[offeset + i]);
+                                PixelData[x, y] = (uint)(data[PixelDataOffset + i]);
                             }
                             else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
                             {
                                 // The two bytes are read low byte first, matching GetByteArray
                                 // with bInLittleEndian set.
-                                u = data[offeset + i + 1];
+                                u = data[PixelDataOffset + i + 1];
                                 u <<= 8;
-                                u |= data[offeset + i];
+                                u |= data[PixelDataOffset + i];
                                 // In 16-bit mode the matrix keeps each colour as the 32-bit ARGB
                                 // value from ToArgb, not as a 565 word, so the top byte holds
                                 // alpha 0xFF. ToBitmap and GetByteArray read it back as a 24-bit
@@ -451,11 +451,11 @@ namespace tons
                             {
                                 // The bytes arrive blue, green, red, the BMP order, and are
                                 // assembled into 0xRRGGBB.
-                                u = data[offeset + i + 2];
+                                u = data[PixelDataOffset + i + 2];
                                 u <<= 8;
-                                u |= data[offeset + i + 1];
+                                u |= data[PixelDataOffset + i + 1];
                                 u <<= 8;
-                                u |= data[offeset + i];
+                                u |= data[PixelDataOffset + i];
                                 PixelData[x, y] = u;
                             }
 
@@ -464,7 +464,7 @@ namespace tons
                         else
                         {
                             // A zero byte becomes 255 and any other byte becomes 0.
-                            bWhiteByte = (data[offeset + i] == 0);
+                            bWhiteByte = (data[PixelDataOffset + i] == 0);
                             PixelData[x, y] = (byte)(bWhiteByte ? 255 : 0);
                         }
                     }
