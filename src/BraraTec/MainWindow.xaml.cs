@@ -222,9 +222,6 @@ namespace BraraTec
 
         private void btnDoConnect_Click(object sender, RoutedEventArgs e)
         {
-            byte[] tempCanId = thePages.TxtCANidInput.fGetBinaryFromHex();
-            exTools.fGetBEValueFromBytes(tempCanId, 0, tempCanId.Length);
-
             DialogCommSet portInput = new DialogCommSet();
 
             if (portInput.ShowDialog() == true)
@@ -258,7 +255,6 @@ namespace BraraTec
             myComm.CloseAll();
             // A fresh clsCommSet replaces the closed one, so later handlers always find a non-null
             // myComm even when offline.
-            myComm = null;
             myComm = new clsCommSet();
             MessageBox.Show(MultiLingualService.Get("CommRelease"), MultiLingualService.Get("CommReleaseT"), MessageBoxButton.OK, MessageBoxImage.Information);
         }
@@ -734,10 +730,6 @@ namespace BraraTec
         /// </summary>
         public void BatchSendProcess(clsPagesCollection data)
         {
-            // Dispatcher.CurrentDispatcher belongs to the calling thread. On the Task.Run worker
-            // it is not the window's dispatcher, which is why UpdateStatus and the other status
-            // methods marshal through this.Dispatcher themselves.
-            System.Windows.Threading.Dispatcher ui = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             for (int i = 0; i < data.TotalPages; i++)
             {
                 if (NotifyForStopBatch.WaitOne(0) == true)
@@ -778,6 +770,9 @@ namespace BraraTec
             string cmd;
             Exception err;
             List<clsErrorReport> errReport = new List<clsErrorReport>();
+            // Dispatcher.CurrentDispatcher belongs to the calling thread. On the Task.Run worker
+            // it is not the window's dispatcher, which is why UpdateStatus and the other status
+            // methods marshal through this.Dispatcher themselves.
             System.Windows.Threading.Dispatcher ui = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             // Commands for one page are built from the set's command and image wait periods. An
             // empty command is still shown in the status box but is not sent.

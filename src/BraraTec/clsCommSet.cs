@@ -275,8 +275,6 @@ namespace BraraTec
                                 ex = new Exception("System can not send image data to module");
                                 bReturnValue = false;
                             }
-                            realBytes = null;
-                            pngBytes = null;
                         }
                         else
                         {
@@ -321,8 +319,6 @@ namespace BraraTec
             pngImage?.Dispose();
             pngBitmap?.Dispose();
             ComparedBitmap?.Dispose();
-            pngBitmap = null;
-            ComparedBitmap = null;
 
             return bReturnValue;
         }
@@ -353,7 +349,7 @@ namespace BraraTec
         private bool RequestResolution(ref byte[] res)
         {
             bool ret = false;
-            string atCmd = String.Concat("ATfa=()");
+            string atCmd = "ATfa=()";
             byte[] buffer = new byte[4];
             buffer[0] = 250;
             buffer[1] = 0;
@@ -437,7 +433,7 @@ namespace BraraTec
             // 2 and no message is shown.
             if (errorCode == 0)
             {
-                MessageBox.Show(MultiLanguageByJson.MultiLingualService.Get("getresolutionerror"), MultiLanguageByJson.MultiLingualService.Get("getresolutionerrorT"), MessageBoxButton.OK, MessageBoxImage.Warning); ;
+                MessageBox.Show(MultiLanguageByJson.MultiLingualService.Get("getresolutionerror"), MultiLanguageByJson.MultiLingualService.Get("getresolutionerrorT"), MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
     }

@@ -290,7 +290,7 @@ namespace tons
         public bool SendText(string text, int endCode = -1)
         {
             char[] b;
-            byte[] endM = {(byte)endCode, (byte)0};
+            byte[] endM = {(byte)endCode, 0};
             if (uartDevice == null) return false;
 
             b = text.ToCharArray(0, text.Length);

@@ -103,7 +103,7 @@ public class EzRegistry
     public bool WriteInt(string secName, string keyName, int data) { return SetKeyItem(keyName, data, GetSubRegKey(secName)); }
     public bool WriteDWORD(string secName, string keyName, uint data) { return SetKeyItem(keyName, data, GetSubRegKey(secName)); }
     public bool WriteDouble(string secName, string keyName, double data) { return SetKeyItem(keyName, data, GetSubRegKey(secName)); }
-    public bool WriteHex(string secName, string keyName, byte[] data) { string temp = ExtTools.GetHexStringFromBin(data, 0, -1); return SetKeyItem(keyName, temp, GetSubRegKey(secName)); }
+    public bool WriteHex(string secName, string keyName, byte[] data) { return SetKeyItem(keyName, ExtTools.GetHexStringFromBin(data, 0, -1), GetSubRegKey(secName)); }
 
     public bool GetBool(string secName, string keyName, bool defV = false) { return Convert.ToBoolean(ReadKeyItem(keyName, defV, GetSubRegKey(secName))); }
     public object? GetKey(string secName, string keyName, object? defV = null) { return ReadKeyItem(keyName, defV, GetSubRegKey(secName)); }

@@ -55,8 +55,7 @@ namespace tons
 
         System.Drawing.Color ConvertColor(uint colorVal)
         {
-            System.Drawing.Color cl=new Color();
-            cl = System.Drawing.Color.Black;
+            System.Drawing.Color cl = System.Drawing.Color.Black;
 
             // Modes outside the four cases return black. Monochrome and 8-bit values share the
             // same byte-to-colour mapping.
@@ -74,7 +73,7 @@ namespace tons
                     break;
 
                 case enumColorMode.CM_24Bit:
-                    cl = exTools.ConvertUint24ToColor((uint)colorVal);
+                    cl = exTools.ConvertUint24ToColor(colorVal);
                     break;
 
 
@@ -330,7 +329,7 @@ namespace tons
             byte[] dwords;
             for (int i = 0; i < len; i++)
             {
-                dwords = ExtTools.Get4bytes(src[(int)i]);
+                dwords = ExtTools.Get4bytes(src[i]);
                 target[tOffset + tt + i * 4] = dwords[0];
                 target[tOffset + tt + i * 4 + 1] = dwords[1];
                 target[tOffset + tt + i * 4 + 2] = dwords[2];
@@ -554,7 +553,6 @@ namespace tons
             bmp1.Dispose();
             bmp2.Dispose();
             bm3.Dispose();
-            bmp= null;
             return true;
         } 
         public Bitmap ToBitmap()
@@ -577,13 +575,13 @@ namespace tons
                     col = this.PixelData[i, j];
                     if (ResolutionInfo.myColorMode == enumColorMode.CM_24Bit)
                     {
-                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor((UInt32)col));
+                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor(col));
                     }
                     else if (ResolutionInfo.myColorMode == enumColorMode.CM_16Bit)
                     {
                         // The 24-bit converter is used here too because in 16-bit mode the matrix
                         // holds 24-bit colours, as SetDataToMatrix stores them.
-                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor((UInt32)col));
+                        bmp.SetPixel(i, j, exTools.ConvertUint24ToColor(col));
                     }
                     else
                     {

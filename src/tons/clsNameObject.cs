@@ -41,14 +41,14 @@ public class clsNameObject{
     {
         _Name = "";
         _Value = null;
-        _elementCounter = (ushort)(_elementLimit = 0);
+        _elementCounter = _elementLimit = 0;
         
     }
 
     //-------------------------------------------------
     public override string ToString()
     {
-        String str = _Name + " : ";
+        String str;
         if (_Name == null) { str = " (null) : "; } else { str = _Name + " : "; }
 
         // A byte array prints as two-digit hex with a comma after every byte, e.g. {0x0A, 0xFF}
@@ -221,8 +221,7 @@ public class clsNameObject{
     public ulong GetValueFrom8Bytes()
     {
         // 65536 * 65536 is 2^32, so bytes 4..7 form the high dword.
-        ulong temp = ((ulong)GetValueFrom4Bytes(4)) * 65536 * 65536 + ((ulong)GetValueFrom4Bytes());
-        return temp;
+        return ((ulong)GetValueFrom4Bytes(4)) * 65536 * 65536 + ((ulong)GetValueFrom4Bytes());
     }
 
     //-----------------------------------------------------

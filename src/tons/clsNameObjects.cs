@@ -141,15 +141,13 @@ public class clsNameObjects : clsNameObject
     public void ToUpper()
     {
         // Only string values change. Case conversion follows the current culture.
-        String upStr;
         foreach (clsNameObject obj in Items)
         {
             if(obj == null || obj._Value == null) continue;
 
             if (obj._Value.GetType() == typeof(String))
             {
-                upStr = ((String)(obj._Value)).ToUpper();
-                (obj._Value) = upStr;
+                obj._Value = ((String)(obj._Value)).ToUpper();
             }
         }
     }
@@ -157,14 +155,12 @@ public class clsNameObjects : clsNameObject
     //-------------------------------------------------
     public void ToLower()
     {
-        String upStr;
         foreach (clsNameObject obj in Items)
         {
             if(obj == null || obj._Value == null) continue;
             if (obj._Value.GetType() == typeof(String))
             {
-                upStr = ((String)(obj._Value)).ToLower();
-                (obj._Value) = upStr;
+                obj._Value = ((String)(obj._Value)).ToLower();
             }
         }
     }
@@ -743,7 +739,7 @@ public class clsNameObjects : clsNameObject
                 if (obj.GetType() != typeof(byte[]) && obj.GetType() != typeof(byte)) { return null; }
                 // Size comes from _elementCounter, not the array length, so counters must match
                 // the stored bytes. A byte with counter 1 plus {02, 03} gives {01, 02, 03}.
-                TotalDataLen += (int)(obj._elementCounter);
+                TotalDataLen += obj._elementCounter;
             }
         }
 
@@ -754,7 +750,7 @@ public class clsNameObjects : clsNameObject
         {
             if (obj._Value != null)    //skip if Item._Value is null 
             {
-                int length = (int)(obj._elementCounter);
+                int length = obj._elementCounter;
                 if (obj.GetType() == typeof(byte[]))
                 {
                     Array.Copy((Byte[])(obj._Value), 0, buffer, pos, length);
@@ -826,7 +822,7 @@ public class clsNameObjects : clsNameObject
                         _registry.SetValue(obj._Name, ((IntPtr)obj._Value).ToInt64(), val_kind);
 
                     }
-                    else if (otype == typeof(uint) || otype == typeof(int) || otype == typeof(ushort) || otype == typeof(short) || otype == typeof(ushort) || otype == typeof(short) || otype == typeof(byte) || otype == typeof(float))
+                    else if (otype == typeof(uint) || otype == typeof(int) || otype == typeof(ushort) || otype == typeof(short) || otype == typeof(byte) || otype == typeof(float))
                     {
                         // Stored as DWord through Convert.ToUInt32, which rounds a float (2.6
                         // becomes 3) and throws on a negative value. That ends the save with later
@@ -834,7 +830,7 @@ public class clsNameObjects : clsNameObject
                         val_kind = RegistryValueKind.DWord;
                         _registry.SetValue(obj._Name, Convert.ToUInt32(obj._Value), val_kind);
                     }
-                    else if (otype == typeof(double) || otype == typeof(long) || otype == typeof(ulong) || otype == typeof(ulong) || otype == typeof(long))
+                    else if (otype == typeof(double) || otype == typeof(long) || otype == typeof(ulong))
                     {
                         // A double is rounded to a whole QWord and loses its fraction.
                         val_kind = RegistryValueKind.QWord;

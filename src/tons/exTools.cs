@@ -451,7 +451,7 @@ namespace tons
                 // The low byte of the running CRC XOR the input byte picks the table entry; the
                 // CRC then shifts right one byte. With the initial and final XOR by 0xFFFFFFFF,
                 // "123456789" gives 0xCBF43926.
-                crc = ((crc >> 8) & 0x00FFFFFF) ^ crc32_Table[(int)(crc ^ (uint)buf[posStart + i]) & 0xFF];
+                crc = ((crc >> 8) & 0x00FFFFFF) ^ crc32_Table[(int)(crc ^ buf[posStart + i]) & 0xFF];
             }
             return (crc ^ 0xFFFFFFFF);
         }
@@ -466,7 +466,7 @@ namespace tons
         //
         private static int getHexVal(char hex)
         {
-            int val = (int)hex;
+            int val = hex;
             // Subtracts '0' (48) for digits, 'A' - 10 (55) for uppercase and 'a' - 10 (87) for
             // lowercase: 'F' is 70 - 55 = 15 and 'f' is 102 - 87 = 15. There is no range check, so
             // input must already pass fCheckNumberFormat.
@@ -475,7 +475,7 @@ namespace tons
 
         private static int getHexVal(byte hex)
         {
-            int val = (int)hex;
+            int val = hex;
             return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
         }
         public static void fXCHG(ref byte[] data, ref byte[] table, int offset = 0, int cnt = -1)
