@@ -37,8 +37,6 @@ namespace BraraTec
             UpdateStatus = _fUpdateStatus;
             BatchSendDone = _fBatchSendDone;
             thePages = new clsPagesCollection();
-            // The page count of 200 also appears in the tree's last node, the 195 check and the
-            // view loop, so all of these must change together.
             thePages.CreatePages(200);
             InitializeComponent();
             DataContext = this;
@@ -134,8 +132,8 @@ namespace BraraTec
             }
             root.Items.Add(new TreeViewItem()
             {
-                Header = "Page " + (200 - 5).ToString() + " - " + 199.ToString(),
-                Tag = (200 - 5).ToString()
+                Header = "Page " + (thePages.TotalPages - 5).ToString() + " - " + (thePages.TotalPages - 1).ToString(),
+                Tag = (thePages.TotalPages - 5).ToString()
             });
 
 
@@ -508,7 +506,7 @@ namespace BraraTec
             for (int i = 0; i < 15; i++)
             {
                 // This stops at page 200, so the last block fills only its first 5 slots.
-                if (thePages.CurrentFirstPage + i >= 200)
+                if (thePages.CurrentFirstPage + i >= thePages.TotalPages)
                     break;
 
                 // Here x is the row and y is the column, so the arrays are indexed [column, row],
@@ -992,7 +990,7 @@ namespace BraraTec
 
             // Block 195 holds only 5 pages, so rows 1 and 2 of the grid are hidden. Any other
             // block shows them again.
-            if (pageNumbers[0] == 195)
+            if (pageNumbers[0] == thePages.TotalPages - 5)
             {
                 SPblock01.Visibility = SPblock11.Visibility = SPblock21.Visibility = SPblock31.Visibility = SPblock41.Visibility =
                     SPblock02.Visibility = SPblock12.Visibility = SPblock22.Visibility = SPblock32.Visibility = SPblock42.Visibility = System.Windows.Visibility.Collapsed;
