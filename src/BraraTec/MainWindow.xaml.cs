@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Media.Effects;
 using System.Threading;
 using tons;
 using MultiLanguageByJson;

@@ -1,7 +1,6 @@
 namespace tons
 {
     using System;
-    using System.Runtime.CompilerServices;
     using System.IO.Ports;
     using System.Threading;
     using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using LiteDB;
-using System.Reflection.Metadata.Ecma335;
-using System.Security.Principal;
 
 
 

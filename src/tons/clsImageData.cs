@@ -2,10 +2,6 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Drawing;
-using System.Windows.Media.Media3D;
-using System.Linq.Expressions;
-using System.Security.Cryptography;
-using System.Runtime.ConstrainedExecution;
 using System.Drawing.Imaging;
 
 namespace tons

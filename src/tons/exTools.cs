@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Ports;
-using System.Net.NetworkInformation;
 using System.Text;
 using System.Threading;
 using System.Drawing;
