@@ -4,7 +4,7 @@ using System.IO;
 
 namespace BraraTec
 {
-    #region // --- clsColor --- //
+    #region // --- stColor --- //
     /// <summary>
     ///  指定用到的顏色數值
     /// </summary>
