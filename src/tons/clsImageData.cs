@@ -214,15 +214,7 @@ namespace tons
                     default: break;
                 }
             }
-            // lineLen counts bytes. BMP rows are padded to a multiple of 4 bytes; raw rows are not.
-            if (bSetIntoBMP)
-            {
-                lineLen = exTools.fGetBmpRowBytes(ResolutionInfo.Width, bytesPerPixel * 8);
-            }
-            else
-            {
-                lineLen = ResolutionInfo.Width * bytesPerPixel;
-            }
+            lineLen = GetRowBytes(bSetIntoBMP, bytesPerPixel);
 
             tmp= new byte[3];
             for (y = 0; y < ResolutionInfo.Height; y++)
@@ -270,6 +262,15 @@ namespace tons
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The length in bytes of one pixel row. BMP rows are padded to a multiple of 4 bytes; raw
+        /// rows are not.
+        /// </summary>
+        int GetRowBytes(bool bBmp, int bytesPerPixel)
+        {
+            return bBmp ? exTools.fGetBmpRowBytes(ResolutionInfo.Width, bytesPerPixel * 8) : ResolutionInfo.Width * bytesPerPixel;
         }
 
         /// <summary>
@@ -403,16 +404,8 @@ namespace tons
                 PixelDataOffset = 0;
             }
 
-            // length counts bytes. BMP rows are padded to a multiple of 4 bytes, as GetByteArray
-            // writes them in BMP mode, and raw rows are not padded.
-            if (bIsBmpData)
-            {
-                length = exTools.fGetBmpRowBytes(ResolutionInfo.Width, bytesPerPixel * 8);
-            }
-            else
-            {
-                length = ResolutionInfo.Width * bytesPerPixel;
-            }
+            // The same row length as GetByteArray writes.
+            length = GetRowBytes(bIsBmpData, bytesPerPixel);
             
             for (y =0; y < ResolutionInfo.Height; y++)
             {
